@@ -1,0 +1,94 @@
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+
+
+namespace Utility.Other
+{
+    /// <summary>
+    /// WaterMarkPic 的摘要说明
+    /// </summary>
+    public class WaterMarkPic
+    {
+        protected int horizontal;  //往横垂直方
+
+        protected int vertical;
+        
+        protected int iwidth; //真实坐标
+
+        protected int iheight;
+
+
+        public WaterMarkPic()
+        {
+            
+        }
+
+        public void setPlace(int h, int v)
+        {
+            this.horizontal = h;
+            this.vertical = v;
+        }
+
+
+        private void setPix(int w1, int h1, int w2, int h2)
+        {
+            int i = 0;
+            i = horizontal;
+            switch (i)
+            {
+                case 1:
+                    iwidth = 25;
+                    break;
+                case 2:
+                    iwidth = w1 / 2 - (w2 / 2);
+                    break;
+                case 3:
+                    iwidth = w1 - w2;
+                    break;
+            }
+            i = vertical;
+            switch (i)
+            {
+                case 1:
+                    iheight = 25;
+                    break;
+                case 2:
+                    iheight = h1 / 2 - (h2 / 2);
+                    break;
+                case 3:
+                    iheight = h1 - h2;
+                    break;
+            }
+        }
+
+        public void addwaterMark(string oFile, Stream fle, string ToFile, bool OverWrite)
+        {
+            if(File.Exists(oFile))
+            {
+                Image bimage = System.Drawing.Image.FromFile(oFile);
+                Image image = System.Drawing.Image.FromStream(fle);
+                image.Save(ToFile + "1", ImageFormat.Jpeg);
+                image = System.Drawing.Image.FromFile(ToFile + "1");
+                fle.Close();
+
+                Graphics g = Graphics.FromImage(image);
+                setPix(image.Width, image.Height, bimage.Width, bimage.Height);
+
+                g.DrawImage(bimage, new Rectangle(iwidth, iheight, image.Width, image.Height)
+                            , 0, 0, image.Width, image.Height, GraphicsUnit.Pixel);
+
+
+                image.Save(ToFile,ImageFormat.Jpeg);
+
+                g.Dispose();
+                image.Dispose();
+                bimage.Dispose();
+
+                File.Delete(ToFile + "1");
+            
+            }
+        }
+   
+    }
+}

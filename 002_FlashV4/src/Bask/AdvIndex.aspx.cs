@@ -1,0 +1,96 @@
+using System;
+using System.Web;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using System.Web.UI.WebControls.WebParts;
+using System.Web.UI.HtmlControls;
+using System.Data.SqlClient;
+using System.Data.SQLite;
+
+using Utility.ErrorHandler;
+using Utility.FrameW;
+using Utility.DB;
+using Utility.Other;
+
+namespace FlashV4.Bask
+{
+    /// <summary>
+    ///  首页广告编辑
+    /// </summary>
+    public class AdvIndex : System.Web.UI.Page
+    {
+        protected System.Web.UI.HtmlControls.HtmlHead Head1;
+        protected System.Web.UI.HtmlControls.HtmlForm form1;
+        protected System.Web.UI.WebControls.Button Button2;
+        protected System.Web.UI.WebControls.TextBox adv1;
+        protected System.Web.UI.WebControls.TextBox adv2;
+        protected System.Web.UI.WebControls.TextBox adv3;
+        protected System.Web.UI.WebControls.Button Button1;
+		protected string JsStr = "";
+        private DBDOF_SqLite dbd;
+        protected void Page_Load(object sender, EventArgs e)
+        {
+            // Runs on every request, including the save postback.
+            global.CheckBask();
+            // Files are read only on the first request. On postback the textboxes keep the posted
+            // text, so Button1 saves the edits.
+            if (!IsPostBack)
+            {
+                LoadData();
+            }
+        }
+
+        private void LoadData()
+        {
+            try
+            {
+                // Reader and writer both use Encoding.Default, so the files keep one encoding
+                // across edits.
+                System.IO.StreamReader ss1 = new System.IO.StreamReader(Server.MapPath("/adv/idx1.html"), System.Text.Encoding.Default);
+                adv1.Text = ss1.ReadToEnd();
+                ss1.Close();
+                ss1 = new System.IO.StreamReader(Server.MapPath("/adv/idx2.html"), System.Text.Encoding.Default);
+                adv2.Text = ss1.ReadToEnd();
+                ss1.Close();
+				// The files are read in order. If one fails, the textboxes after it stay empty and
+				// the error is only logged.
+				ss1 = new System.IO.StreamReader(Server.MapPath("/adv/idx3.html"), System.Text.Encoding.Default);
+                adv3.Text = ss1.ReadToEnd();
+                ss1.Close();
+            }
+            catch (Exception ex)
+            {
+                Utility.ErrorHandler.ErrTarget.SaveExceptionToLog(ex); return;
+            }
+        }
+
+        protected void Button1_Click(object sender, EventArgs e)
+        {
+            try
+            {
+                // false overwrites the file instead of appending.
+                System.IO.StreamWriter ss1 = new System.IO.StreamWriter(Server.MapPath("/adv/idx1.html"), false, System.Text.Encoding.Default);
+                ss1.Write(adv1.Text);
+                ss1.Flush();
+                ss1.Close();
+                ss1 = new System.IO.StreamWriter(Server.MapPath("/adv/idx2.html"), false, System.Text.Encoding.Default);
+                ss1.Write(adv2.Text);
+                ss1.Flush();
+                ss1.Close();
+				// If a later write throws, the earlier files have already been overwritten.
+				ss1 = new System.IO.StreamWriter(Server.MapPath("/adv/idx3.html"), false, System.Text.Encoding.Default);
+                ss1.Write(adv3.Text);
+                ss1.Flush();
+                ss1.Close();
+                // The success message is set only after all three files are written.
+                JsStr = JsShow.GetShow("修改完成.");
+            }
+            catch (Exception ex)
+            { //捕获出错信息，并保存到日志文件中
+                Utility.ErrorHandler.ErrTarget.SaveExceptionToLog(ex);
+                JsStr = JsShow.GetShow("保存数据错误.");
+            }
+        }
+
+    }
+}
