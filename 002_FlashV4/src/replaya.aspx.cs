@@ -7,7 +7,7 @@ using Utility.Other;
 using Utility.DB;
 using System.Data.SQLite;
 using System.Data;
-using Utility.ErrorHandler;
+using static Utility.ErrorHandler;
 #endregion
 namespace FlashV4
 {

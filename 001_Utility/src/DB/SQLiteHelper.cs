@@ -4,7 +4,7 @@ using System.Data.SqlClient;
 using System.Collections;
 using System.Configuration;
 using Utility.Encryption;
-using Utility.ErrorHandler;
+using static Utility.ErrorHandler;
 using System.Data.SQLite;
 
 namespace Utility.DB

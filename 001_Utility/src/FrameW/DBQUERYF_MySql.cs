@@ -7,7 +7,7 @@ using System.Data.SqlClient;
 using System.Data;
 using Utility.DB;
 using MySql.Data.MySqlClient;
-using ErrorHandler;
+using static Utility.ErrorHandler;
 
 namespace Utility.FrameW
 {

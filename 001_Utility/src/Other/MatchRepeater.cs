@@ -5,7 +5,7 @@ using System.Text.RegularExpressions;
 using System.Text;
 using System.Data.SqlClient;
 using Utility.DB;
-using ErrorHandler;
+using static Utility.ErrorHandler;
 
 namespace Utility.Other
 {

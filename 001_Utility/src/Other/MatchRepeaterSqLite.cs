@@ -4,7 +4,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Data;
 using Utility.DB;
-using ErrorHandler;
+using static Utility.ErrorHandler;
 
 namespace Utility.Other
 {

@@ -9,7 +9,7 @@ using System.Drawing;
 
 namespace Utility.Other
 {
-    public class File
+    public class NFile
     {
         ErrorBase err;
         private string signature;
@@ -24,7 +24,7 @@ namespace Utility.Other
         public string FileSize;
         private string _path;
 
-        public File()
+        public NFile()
         {
             err = ErrorHandler.GetErrorHandler();
             signature = ConfigurationManager.AppSettings["Signature"];

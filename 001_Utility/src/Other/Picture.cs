@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.Configuration;
 using System.IO;
-using Utility.Message;
 
 
 namespace Utility.Other

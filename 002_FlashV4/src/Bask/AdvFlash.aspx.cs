@@ -7,7 +7,7 @@ using System.Web.UI.WebControls;
 using System.IO;
 using System.Text;
 using Utility.DB;
-using Utility.ErrorHandler;
+using static Utility.ErrorHandler;
 using Utility.Other;
 using Utility;
 #endregion

@@ -9,7 +9,7 @@ using Utility;
 using Utility.FrameW;
 using System.Data.SqlClient;
 using System.Data.SQLite;
-using Utility.ErrorHandler;
+using static Utility.ErrorHandler;
 using Utility.Other;
 using Utility.DB;
 using System.IO;

@@ -12,7 +12,7 @@ using System.Data.SQLite;
 using Utility;
 using Utility.DB;
 using Utility.Other;
-using Utility.ErrorHandler;
+using static Utility.ErrorHandler;
 using Utility.FrameW;
 
 

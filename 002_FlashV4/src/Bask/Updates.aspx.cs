@@ -7,7 +7,7 @@ using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using System.Data.SQLite;
-using Utility.ErrorHandler;
+using static Utility.ErrorHandler;
 using Utility.DB;
 #endregion
 namespace FlashV4.Bask

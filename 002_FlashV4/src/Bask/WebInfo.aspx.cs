@@ -8,7 +8,7 @@ using Utility;
 using Utility.FrameW;
 using Utility.DB;
 using Utility.Other;
-using Utility.ErrorHandler;
+using static Utility.ErrorHandler;
 
 namespace FlashV4.Bask
 {

@@ -7,7 +7,7 @@ using System.Data.SqlClient;
 using System.Data.SQLite;
 using Utility;
 using Utility.Other;
-using Utility.ErrorHandler;
+using static Utility.ErrorHandler;
 using Utility.FrameW;
 using Utility.DB;
 

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Web;
 using System.Web.UI;
 using Utility.DB;
-using Utility.ErrorHandler;
+using static Utility.ErrorHandler;
 using System.Text;
 using System.Data;
 using Utility.Other;

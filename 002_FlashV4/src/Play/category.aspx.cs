@@ -8,7 +8,7 @@ using System.Web.UI.HtmlControls;
 using System.Data;
 using System.Data.SqlClient;
 using System.Data.SQLite;
-using Utility.ErrorHandler;
+using static Utility.ErrorHandler;
 using Utility.FrameW;
 using Utility.DB;
 
