@@ -110,7 +110,7 @@ namespace FlashV4.Bask
                     }
                     // Editing stamps dtime, which the download sort and the home page's latest
                     // lists order by; inserts do not set it here.
-                    this.dtime.Text = DateTime.Now.ToString();
+                    this.dtime.Text = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
                     dbd.Save("id=" + this.qid);
                 }
                 JsStr = JsShow.GetShow("操作完成.");

@@ -133,12 +133,35 @@ namespace FlashV4.Bask
 
         protected void Button2_Click(object sender, EventArgs e)
         {
-
+            if (dbd == null)
+            { dbd = new DBDOF_SqLite(this.form1, this.GetType(), global.DataConnStr); }
+            try
+            {
+                dbd.Save("id=" + Convert.ToInt64(id.Text));
+            }
+            catch (Exception ex)
+            {//捕获出错信息，并保存到日志文件中
+                Utility.ErrorHandler.ErrTarget.SaveExceptionToLog(ex);
+                JsStr = JsShow.GetShow("操作出错.");
+            }
+            LoadData();
         }
 
         protected void Button3_Click(object sender, EventArgs e)
         {
-
+            if (dbd == null)
+            { dbd = new DBDOF_SqLite(this.form1, this.GetType(), global.DataConnStr); }
+            id.Text = dbd.GenID(id.ID).ToString();
+            try
+            {
+                dbd.Insert();
+            }
+            catch (Exception ex)
+            {//捕获出错信息，并保存到日志文件中
+                Utility.ErrorHandler.ErrTarget.SaveExceptionToLog(ex);
+                JsStr = JsShow.GetShow("操作出错.");
+            }
+            LoadData();
         }
 
         protected void lbtn_mod(object sender, EventArgs e)
