@@ -57,7 +57,7 @@ namespace Utility
                 try
                 {
                     //now get the value.
-                    Object value = sk1.GetValue(keyName.ToUpper());
+                    Object value = sk1.GetValue(keyName);
                     //if you the value returned null, return null.
                     if (value == null)
                         return null;

@@ -36,7 +36,6 @@ namespace Utility.Other
                     Message.BodyEncoding = Encoding.Default;
                     Message.IsBodyHtml = isHtml;
                     SmtpClient client = new SmtpClient(Smtp);
-                    client.UseDefaultCredentials = true;
                     client.Credentials = new NetworkCredential(User, Pass);
                     client.Send(Message);
                 };
@@ -61,7 +60,6 @@ namespace Utility.Other
                     Message.BodyEncoding = Encoding.Default;
                     Message.IsBodyHtml = isHtml;
                     SmtpClient client = new SmtpClient(smtp);
-                    client.UseDefaultCredentials = true;
                     client.Credentials = new NetworkCredential(user, pass);
                     client.Send(Message);
                 };
