@@ -22,8 +22,7 @@ namespace FlashV4.Tests
 
         public MySqlTests()
         {
-            // sql_notes=0: MySql.Data 6.9 cannot read MariaDB's SHOW WARNINGS (utf8mb3 columns)
-            Exec("set sql_notes=0; create table if not exists Def_Tables (tblname varchar(50), Fieldname varchar(50), fieldType varchar(20), IsIdentity bool default 0, DefValue varchar(50));"
+            Exec("create table if not exists Def_Tables (tblname varchar(50), Fieldname varchar(50), fieldType varchar(20), IsIdentity bool default 0, DefValue varchar(50));"
                 + "delete from Def_Tables where tblname='mt_games'; drop table if exists mt_games;"
                 + "create table mt_games (id int auto_increment primary key, name varchar(50), kid int, cls varchar(20), hot tinyint, dtime datetime, des varchar(50) default 'x', note varchar(50) default 'none')");
             foreach (var f in new[] { "id int 1", "name varchar 0", "kid int 0", "cls varchar 0", "hot int 0", "dtime datetime 0 now()", "des varchar 0 ", "note varchar 0" })

@@ -1,5 +1,5 @@
 using System.Text.RegularExpressions;
-using System.Web;
+using System.Net;
 
 namespace Utility.UBB
 {
@@ -47,7 +47,7 @@ namespace Utility.UBB
                 case "html":
                     return str;
                 case "text":
-                    return HttpUtility.HtmlEncode(str).Replace("\r\n", "<br />").Replace("\n", "<br />");
+                    return WebUtility.HtmlEncode(str).Replace("\r\n", "<br />").Replace("\n", "<br />");
                 default:
                     return Decode(str);
             }
