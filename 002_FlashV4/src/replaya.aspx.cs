@@ -80,7 +80,7 @@ namespace FlashV4
                                 redes += dtr["uid"].ToString();
                             redes += " 发表于 " + string.Format("{0:yyyy-MM-dd hh:mm:ss}", DateTime.Now) + "</legend>";
                             redes += dtr["redes"].ToString() + dtr["des"] + "</fieldset>";
-                            SQLiteHelper.ExecuteNonQuery(conn, CommandType.Text, "update k_replays set redes=@redes where id=@id",
+                            SQLiteHelper.ExecuteNonQuery(conn, CommandType.Text, "update replays set redes=@redes where id=@id",
                                                          new SQLiteParameter[]
                                                              {
                                                                  new SQLiteParameter("@redes", redes),

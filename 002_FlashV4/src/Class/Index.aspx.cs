@@ -97,7 +97,7 @@ namespace FlashV4.Class
                         Title = Title.Replace("$Od", "按更新排序");
                         break;
                     case "1":
-                        osql = "order by atime desc";
+                        osql = "order by dtime desc";
                         Title = Title.Replace("$Od", "按下载排序");
                         break;
                     case "2":
@@ -192,7 +192,7 @@ namespace FlashV4.Class
                 eNum = pcount;
             if (sNum > 1)
             {
-                fpage = string.Format("<a href=\"/class?{0}_{1}.html\" >首页</a>  <a href=\"/class?{0}_{1}_{2}.html\">上一页</a>", cid, od, (pindex - 1 > 1 ? pindex - 1 : 1));
+                fpage = string.Format("<a href=\"/class?{0}_{1}_1.html\" >首页</a>  <a href=\"/class?{0}_{1}_{2}.html\">上一页</a>", cid, od, (pindex - 1 > 1 ? pindex - 1 : 1));
             }
             if (eNum < pcount)
             {

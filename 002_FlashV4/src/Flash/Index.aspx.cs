@@ -93,10 +93,8 @@ namespace FlashV4.Flash
 
                     rp_file.DataSource = dt;  
 
-                    Random ro = new Random();
-                    int iRandom = ro.Next(10000);
                     int recno = Convert.ToInt32(Session["rowcount"]);
-                    rp0.DataSource = SQLiteHelper.ExecuteDataView(conn, CommandType.Text, "select id,name,url1 from flist where kid=" + cid + " limit " + iRandom.ToString() + ",14");  
+                    rp0.DataSource = SQLiteHelper.ExecuteDataView(conn, CommandType.Text, "select id,name,url1 from flist where kid=" + cid + " order by random() limit 14");  
                 }
                 rp_file.DataBind();
                 rp0.DataBind();

@@ -121,9 +121,8 @@ namespace FlashV4.Replay
         {
             try
             {
-                // Replies are read from DBConnStr, a different connection string from the one used
-                // for the item in LoadiInit.
-                using (SQLiteConnection conn = new SQLiteConnection(global.DBConnStr))
+                // Replies are read from DataConnStr, where replaya.aspx writes them.
+                using (SQLiteConnection conn = new SQLiteConnection(global.DataConnStr))
                 {
                     if (SQLiteHelper.usePwd)
                     {
@@ -141,6 +140,7 @@ namespace FlashV4.Replay
                     string qstr = "select * from Replays where " + where + " " + odstr + " limit " + ((Pindex - 1) * PSize) + "," + PSize;
                     this.rpreplay.DataSource = SQLiteHelper.ExecuteDataView(conn, CommandType.Text, qstr, new SQLiteParameter[] { new SQLiteParameter("@pid", this.id) });
                     this.rpreplay.DataBind();
+                    PgNo = LinkHtml(Pcount, Pindex, PGSize);
                 }
 
             }
@@ -187,8 +187,7 @@ namespace FlashV4.Replay
             }
             if (j < pcount)  //添加下一组的超链接 
             {
-                // The "last" link uses replay.aspx while the other links use /replay.
-                downhtmlURL = string.Format(" <a href=\"/replay?{0}_{1}.html\">下一页</a>  <a  href=\"/replay.aspx?{0}_{2}.html\">尾页</a> ",
+                downhtmlURL = string.Format(" <a href=\"/replay?{0}_{1}.html\">下一页</a>  <a  href=\"/replay?{0}_{2}.html\">尾页</a> ",
                     this.id,
                     pindex + 1 <= pcount ? pindex + 1 : pcount,
                     pcount
