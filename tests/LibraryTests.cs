@@ -165,21 +165,15 @@ namespace FlashV4.Tests
         [Fact]
         public void RegistryHandler_WritesReadsDeletes()
         {
-            var reg = new RegistryHandler();
-            try
-            {
-                Assert.True(reg.Write("LastRun", "2024-05-01"));
-                Assert.Equal("2024-05-01", Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\FlashV4Tests").GetValue("LastRun")); // the SubKey setting
-                Assert.Equal("2024-05-01", reg.Read("LastRun"));
-                Assert.Equal(1, reg.ValueCount());
-                Assert.True(reg.DeleteKey("LastRun"));
-                Assert.Null(reg.Read("LastRun"));
-            }
-            finally
-            {
-                Assert.True(reg.DeleteSubKeyTree());
-            }
-            Assert.Null(reg.Read("LastRun"));
+            // In a domain of its own: the binder tests' Web Forms controls put Mono's web configuration in place of this domain's.
+            using (var d = new Domain("<add key=\"SubKey\" value=\"Software\\FlashV4Tests\" />"))
+                Assert.Equal("True 2024-05-01 2024-05-01 1 True  True ", d.Run(() =>
+                {
+                    var reg = new RegistryHandler();
+                    string r = reg.Write("LastRun", "2024-05-01") + " " + Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\FlashV4Tests").GetValue("LastRun") // the SubKey setting
+                        + " " + reg.Read("LastRun") + " " + reg.ValueCount() + " " + reg.DeleteKey("LastRun") + " " + reg.Read("LastRun");
+                    return r + " " + reg.DeleteSubKeyTree() + " " + reg.Read("LastRun");
+                }));
         }
 
         // Job 29: an SMTP server of Debian's python3-aiosmtpd on 127.0.0.1 prints what arrives. The smtp setting is a host
