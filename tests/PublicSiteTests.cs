@@ -171,6 +171,24 @@ namespace FlashV4.Tests
         }
 
         [Fact]
+        public void CommentsPageErrorIsLoggedAndShownOnMessagePage()
+        {
+            site.Sql("data", "alter table replays rename to replays_x");
+            try
+            {
+                HttpResponseMessage r = site.NewClient().GetAsync("/replay?10004_1.html").Result;
+                Assert.Equal(System.Net.HttpStatusCode.Found, r.StatusCode);
+                Assert.StartsWith("/msg.html?key=", r.Headers.Location.OriginalString);
+                Assert.Contains("no such table: Replays", System.IO.File.ReadAllText(System.IO.Directory.GetFiles(site.Root + "/App_Data", "ErrLog*.txt").Single()));
+                Assert.Equal(System.Net.HttpStatusCode.OK, site.NewClient().GetAsync(r.Headers.Location.OriginalString).Result.StatusCode);
+            }
+            finally
+            {
+                site.Sql("data", "alter table replays_x rename to replays");
+            }
+        }
+
+        [Fact]
         public void PostCommentAndReplyQuotingIt()
         {
             HttpClient c = site.NewClient();

@@ -44,7 +44,7 @@ namespace Utility
 
         public static void WebErrShow(string msg)
         {
-            HttpContext.Current.Response.Redirect(ConfigurationManager.AppSettings["msgshow"] + "key=" + msg);
+            HttpContext.Current.Response.Redirect(ConfigurationManager.AppSettings["msgshow"] + "key=" + HttpUtility.UrlEncode(msg));
         }
 
         public static void WebErrShowMsg(string msg)
