@@ -47,7 +47,7 @@ namespace FlashV4.Tests
                 return PostBack(c, path, html, f);
             }
 
-            public string Admin_(string path, string html, params string[] kv) { return Submit(Admin, path, html, kv); }
+            public string AdminSubmit(string path, string html, params string[] kv) { return Submit(Admin, path, html, kv); }
 
             private static string Attr(string tag, string name)
             {
@@ -78,7 +78,7 @@ namespace FlashV4.Tests
 
         private string Click(string path, string html, object id, string btn)
         {
-            return site.Admin_(path, html, "__EVENTTARGET", RowButton(html, id, btn));
+            return site.AdminSubmit(path, html, "__EVENTTARGET", RowButton(html, id, btn));
         }
 
         [Fact]
@@ -150,7 +150,7 @@ namespace FlashV4.Tests
                 Assert.Equal(File.ReadAllText(Path.Combine(site.Root, e[2])), Field(html, e[1]));
                 var kv = new List<string> { "Button1", "保存" };
                 for (int i = 1; i < e.Length; i += 2) { kv.Add(e[i]); kv.Add("<b>" + e[0] + " 广告 " + i + "</b>"); }
-                Assert.Contains("修改完成.", site.Admin_(path, html, kv.ToArray()));
+                Assert.Contains("修改完成.", site.AdminSubmit(path, html, kv.ToArray()));
                 html = Get(path);
                 for (int i = 1; i < e.Length; i += 2)
                 {
@@ -165,7 +165,7 @@ namespace FlashV4.Tests
         {
             string html = Get("/Bask/Base_WebInfo.aspx");
             Assert.Equal("FlashV4", Field(html, "title"));
-            Assert.Contains("修改完成.", site.Admin_("/Bask/Base_WebInfo.aspx", html, "title", "游戏站", "countjs", "<script src=\"/c.js\"></script>", "Button1", "保存"));
+            Assert.Contains("修改完成.", site.AdminSubmit("/Bask/Base_WebInfo.aspx", html, "title", "游戏站", "countjs", "<script src=\"/c.js\"></script>", "Button1", "保存"));
             Assert.Equal("游戏站", site.Sql("db", "select title from site_info where id=1"));
             Assert.Equal("", site.Sql("db", "select key from site_info where id=1"));
             Assert.Equal(File.ReadAllText(Path.Combine(site.Root, "inc/foot.inc")).Replace("$countjs", "<script src=\"/c.js\"></script>"),
@@ -179,14 +179,14 @@ namespace FlashV4.Tests
         public void Category_AddLoadSaveDelete()
         {
             const string P = "/Bask/Category.aspx";
-            string html = site.Admin_(P, Get(P), "name", "益智", "odx", "3", "keys", "k", "Button1", "添加");
+            string html = site.AdminSubmit(P, Get(P), "name", "益智", "odx", "3", "keys", "k", "Button1", "添加");
             long id = (long)site.Sql("data", "select id from category where name='益智'");
             Assert.Equal((long)site.Sql("data", "select max(id) from category where name<>'益智'") + 1, id);
             Assert.Matches("<td>" + id + "</td><td>益智</td><td>3</td>", html);
             html = Click(P, html, id, "lbtnMod");
             Assert.Equal(id.ToString(), Field(html, "id"));
             Assert.Equal("益智", Field(html, "name"));
-            html = site.Admin_(P, html, "name", "解谜", "Button2", "保存");
+            html = site.AdminSubmit(P, html, "name", "解谜", "Button2", "保存");
             Assert.Equal("解谜", site.Sql("data", "select name from category where id=@p0", id));
             Assert.Contains("<td>解谜</td>", html);
             html = Click(P, html, id, "lbtnDel");
@@ -201,12 +201,12 @@ namespace FlashV4.Tests
             site.Sql("data", "with recursive n(i) as (select 1 union all select i+1 from n where i<35) insert into flist(id,kid,name,url) select 2000+i, 1, printf('pg%02d', i), 'u' from n");
             string html = Get(P);
             Assert.Contains("<option value=\"1\">动作</option>", html);
-            html = site.Admin_(P, html, "name", "pg", "Button1", "搜索");
+            html = site.AdminSubmit(P, html, "name", "pg", "Button1", "搜索");
             Assert.Equal(30, Regex.Matches(html, "lbtnMod&#39;").Count);
             Assert.Contains(">pg35</a>", html);
             Assert.Contains("1/2", html);
             Assert.Contains("OnSub(2)", html);
-            html = site.Admin_(P, html, "linkHtml", "2");
+            html = site.AdminSubmit(P, html, "linkHtml", "2");
             Assert.Equal(5, Regex.Matches(html, "lbtnMod&#39;").Count);
             Assert.Contains("2/2", html);
             Assert.Contains(">pg01</a>", html);
@@ -214,11 +214,11 @@ namespace FlashV4.Tests
             html = Click(P, html, 2003, "lbtnMod");
             Assert.Equal("pg03", Field(html, "name"));
             Assert.Contains("<option selected=\"selected\" value=\"1\">", html);
-            html = site.Admin_(P, html, "name", "pg03x", "url", "u3", "Button2", "保存");
+            html = site.AdminSubmit(P, html, "name", "pg03x", "url", "u3", "Button2", "保存");
             Assert.Equal("pg03x|u3|1", site.Sql("data", "select name||'|'||url||'|'||kid from flist where id=2003"));
             Assert.Contains(">pg03x</a>", html);
 
-            html = site.Admin_(P, html, "name", "新游戏", "Button3", "添加");
+            html = site.AdminSubmit(P, html, "name", "新游戏", "Button3", "添加");
             long id = (long)site.Sql("data", "select id from flist where name='新游戏'");
             Assert.Equal((long)site.Sql("data", "select max(id) from flist where id<>@p0", id) + 1, id);
             Assert.Contains(">新游戏</a>", html);
@@ -231,7 +231,7 @@ namespace FlashV4.Tests
         public void FlistADM_AddsAndEdits()
         {
             string html = Get("/Bask/FlistADM.aspx?d=a");
-            Assert.Contains("操作完成.", site.Admin_("/Bask/FlistADM.aspx?d=a", html, "kid", "1", "name", "编辑游戏", "url", "/f.swf", "url1", "/f.jpg", "ubb", "好玩", "Button1", "提交"));
+            Assert.Contains("操作完成.", site.AdminSubmit("/Bask/FlistADM.aspx?d=a", html, "kid", "1", "name", "编辑游戏", "url", "/f.swf", "url1", "/f.jpg", "ubb", "好玩", "Button1", "提交"));
             long id = (long)site.Sql("data", "select id from flist where name='编辑游戏'");
             Assert.Equal("1|/f.swf|/f.jpg|好玩|1", site.Sql("data", "select kid||'|'||url||'|'||url1||'|'||ubb||'|'||(dtime is not null) from flist where id=@p0", id));
             string path = "/Bask/FlistADM.aspx?id=" + id;
@@ -239,7 +239,7 @@ namespace FlashV4.Tests
             Assert.Equal("编辑游戏", Field(html, "name"));
             Assert.Equal("/f.jpg", Field(html, "url1"));
             site.Sql("data", "update flist set dtime='2000-01-01 00:00:00' where id=@p0", id);
-            Assert.Contains("操作完成.", site.Admin_(path, html, "name", "改名游戏", "Button1", "提交"));
+            Assert.Contains("操作完成.", site.AdminSubmit(path, html, "name", "改名游戏", "Button1", "提交"));
             Assert.Equal("改名游戏|/f.swf", site.Sql("data", "select name||'|'||url from flist where id=@p0", id));
             Assert.NotEqual("2000-01-01 00:00:00", site.Sql("data", "select dtime from flist where id=@p0", id));
             Assert.Equal("改名游戏", Field(Get(path), "name"));
@@ -249,7 +249,7 @@ namespace FlashV4.Tests
         public void UAdmin_AddsHashedAndKeepsLastAdmin()
         {
             const string P = "/Bask/UAdmin.aspx";
-            string html = site.Admin_(P, Get(P), "username", "boss", "password", "pw9", "Button1", "添加");
+            string html = site.AdminSubmit(P, Get(P), "username", "boss", "password", "pw9", "Button1", "添加");
             long id = (long)site.Sql("db", "select id from admin where username='boss'");
             Assert.Equal(40, ((string)site.Sql("db", "select password from admin where id=@p0", id)).Length);
             Assert.Contains("location.href='Console.html'", site.Login(site.NewClient(), "boss", "pw9", ""));
