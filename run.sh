@@ -43,6 +43,7 @@ http {
       fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;
       fastcgi_param PATH_INFO "";
       fastcgi_pass unix:$SOCK;
+      ssi on;
     }
   }
 }

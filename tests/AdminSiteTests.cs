@@ -134,28 +134,34 @@ namespace FlashV4.Tests
         [Fact]
         public void FileEditors_SaveAndShowAgain()
         {
+            site.Sql("data", "insert into flist(id,kid,name,url,dtime) values(3001,1,'片段游戏','/f.swf','2024-01-01 00:00:00')");
+            // editor, public page that includes its fragments, then (field, fragment) pairs
             var editors = new[]
             {
-                new[] { "WebInfo", "head", "inc/head.html", "top", "inc/top.html" },
-                new[] { "WebLinks", "link", "inc/links.html" },
-                new[] { "AdvIndex", "adv1", "adv/idx1.html", "adv2", "adv/idx2.html", "adv3", "adv/idx3.html" },
-                new[] { "AdvClass", "adv1", "adv/cls1.html", "adv2", "adv/cls2.html", "adv3", "adv/cls3.html" },
-                new[] { "AdvFlash", "adv1", "adv/adv_flash.html" },
-                new[] { "advplay", "adv1", "adv/adv_play.html" },
+                new[] { "WebInfo", "/class1?1_0_1.html", "head", "inc/head.html", "top", "inc/top.html" },
+                new[] { "WebLinks", "/s?s=x", "link", "inc/links.html" },
+                new[] { "AdvIndex", "/Index.aspx", "adv1", "adv/idx1.html", "adv2", "adv/idx2.html", "adv3", "adv/idx3.html" },
+                new[] { "AdvClass", "/class?1_0_1.html", "adv1", "adv/cls1.html", "adv2", "adv/cls2.html", "adv3", "adv/cls3.html" },
+                new[] { "AdvFlash", "/flash?3001.html", "adv1", "adv/adv_flash.html" },
+                new[] { "advplay", "/play?3001.html", "adv1", "adv/adv_play.html" },
             };
             foreach (string[] e in editors)
             {
                 string path = "/Bask/" + e[0] + ".aspx";
+                string page = Get(e[1]);
+                for (int i = 2; i < e.Length; i += 2) Assert.Contains(File.ReadAllText(Path.Combine(site.Root, e[i + 1])), page);
                 string html = Get(path);
-                Assert.Equal(File.ReadAllText(Path.Combine(site.Root, e[2])), Field(html, e[1]));
+                Assert.Equal(File.ReadAllText(Path.Combine(site.Root, e[3])), Field(html, e[2]));
                 var kv = new List<string> { "Button1", "保存" };
-                for (int i = 1; i < e.Length; i += 2) { kv.Add(e[i]); kv.Add("<b>" + e[0] + " 广告 " + i + "</b>"); }
+                for (int i = 2; i < e.Length; i += 2) { kv.Add(e[i]); kv.Add("<b>" + e[0] + " 广告 " + i + "</b>"); }
                 Assert.Contains("修改完成.", site.AdminSubmit(path, html, kv.ToArray()));
                 html = Get(path);
-                for (int i = 1; i < e.Length; i += 2)
+                page = Get(e[1]);
+                for (int i = 2; i < e.Length; i += 2)
                 {
                     Assert.Equal("<b>" + e[0] + " 广告 " + i + "</b>", File.ReadAllText(Path.Combine(site.Root, e[i + 1])));
                     Assert.Equal("<b>" + e[0] + " 广告 " + i + "</b>", Field(html, e[i]));
+                    Assert.Contains("<b>" + e[0] + " 广告 " + i + "</b>", page);
                 }
             }
         }

@@ -2,11 +2,11 @@
 <html>
 <head runat="server">
 <title>$title</title>
-<!-- #include virtual="/inc/head.html" -->
+<!--# include virtual="/inc/head.html" -->
 </head>
 <body>
-<!-- #include virtual="/inc/top.html" -->
-<!-- #include virtual="/adv/idx1.html" -->
+<!--# include virtual="/inc/top.html" -->
+<!--# include virtual="/adv/idx1.html" -->
 <h1><%=mapp %></h1>
 <div class="box"><h2>推荐游戏</h2>
 <asp:Repeater ID="rpl1" runat="server">
@@ -43,7 +43,7 @@
 <ItemTemplate><a href="/flash?<%# Eval("id") %>.html"><%# Eval("name") %></a></ItemTemplate>
 </asp:Repeater>
 </div>
-<!-- #include virtual="/adv/idx2.html" -->
+<!--# include virtual="/adv/idx2.html" -->
 <div class="box"><h2>热门游戏</h2>
 <asp:Repeater ID="rpc1" runat="server">
 <ItemTemplate><a href="/flash?<%# Eval("id") %>.html"><img src="<%# Eval("url1") %>" alt="<%# Eval("name") %>" /><%# Eval("name") %></a></ItemTemplate>
@@ -125,8 +125,8 @@
 <ItemTemplate><a href="/flash?<%# Eval("id") %>.html"><img src="<%# Eval("url1") %>" alt="<%# Eval("name") %>" /><%# Eval("name") %></a></ItemTemplate>
 </asp:Repeater>
 </div>
-<!-- #include virtual="/adv/idx3.html" -->
-<!-- #include virtual="/inc/links.html" -->
-<!-- #include virtual="/inc/foot.html" -->
+<!--# include virtual="/adv/idx3.html" -->
+<!--# include virtual="/inc/links.html" -->
+<!--# include virtual="/inc/foot.html" -->
 </body>
 </html>

@@ -2,11 +2,11 @@
 <html>
 <head id="Head1" runat="server">
 <title>$title 评论 第$page页 - $cname - $mapp</title>
-<!-- #include virtual="/inc/head.html" -->
+<!--# include virtual="/inc/head.html" -->
 <%= keys %>
 </head>
 <body>
-<!-- #include virtual="/inc/top.html" -->
+<!--# include virtual="/inc/top.html" -->
 <div class="nav"><a href="/"><%= mapp %></a> &gt; <a href="/class?<%= cid %>_0_1.html"><%= cname %></a> &gt; <a href="/flash?<%= id %>.html"><%= name %></a> &gt; 评论</div>
 <a href="/play?<%= id %>.html">开始游戏</a>
 <asp:Repeater ID="rpreplay" runat="server">
@@ -25,7 +25,7 @@
 </asp:Repeater>
 </div>
 <%= JsStr %>
-<!-- #include virtual="/inc/links.html" -->
-<!-- #include virtual="/inc/foot.html" -->
+<!--# include virtual="/inc/links.html" -->
+<!--# include virtual="/inc/foot.html" -->
 </body>
 </html>

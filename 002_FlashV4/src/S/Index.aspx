@@ -2,12 +2,12 @@
 <html>
 <head id="Head1" runat="server">
 <title>$title 第$page页 - $mapp</title>
-<!-- #include virtual="/inc/head.html" -->
+<!--# include virtual="/inc/head.html" -->
 <%= keys %>
 <%= desc %>
 </head>
 <body>
-<!-- #include virtual="/inc/top.html" -->
+<!--# include virtual="/inc/top.html" -->
 <h1>搜索：<%= s %></h1>
 <ul class="list">
 <asp:Repeater ID="rplist" runat="server">
@@ -15,7 +15,7 @@
 </asp:Repeater>
 </ul>
 <div class="pager"><%= PgNo %></div>
-<!-- #include virtual="/inc/links.html" -->
-<!-- #include virtual="/inc/foot.html" -->
+<!--# include virtual="/inc/links.html" -->
+<!--# include virtual="/inc/foot.html" -->
 </body>
 </html>
