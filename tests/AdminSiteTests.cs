@@ -159,9 +159,10 @@ namespace FlashV4.Tests
                 page = Get(e[1]);
                 for (int i = 2; i < e.Length; i += 2)
                 {
-                    Assert.Equal("<b>" + e[0] + " 广告 " + i + "</b>", File.ReadAllText(Path.Combine(site.Root, e[i + 1])));
-                    Assert.Equal("<b>" + e[0] + " 广告 " + i + "</b>", Field(html, e[i]));
-                    Assert.Contains("<b>" + e[0] + " 广告 " + i + "</b>", page);
+                    string saved = "<b>" + e[0] + " 广告 " + i + "</b>";
+                    Assert.Equal(saved, File.ReadAllText(Path.Combine(site.Root, e[i + 1])));
+                    Assert.Equal(saved, Field(html, e[i]));
+                    Assert.Contains(saved, page);
                 }
             }
         }
