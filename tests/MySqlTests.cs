@@ -149,6 +149,26 @@ namespace FlashV4.Tests
             var rp = new Repeater();
             Assert.True(new DBQUERYF_MySql(Form(Cls("puzzle"), new CheckBox { ID = "hot" }, rp), typeof(GamePage)).Query(rp));
             Assert.Equal(new[] { 1 }, Ids(rp));
+            // no filter filled: every row
+            Assert.True(new DBQUERYF_MySql(Form(new TextBox { ID = "name" }, Cls(""), rp), typeof(GamePage)).Query(rp));
+            Assert.Equal(new[] { 1, 2, 3 }, Ids(rp));
+        }
+
+        // a datetime column is searched from its box to the box named with a 1 after it
+        [Fact]
+        public void QueryByDateRange()
+        {
+            foreach (string d in new[] { "2020-01-01 12:00", "2020-01-02 15:30", "2020-01-03 09:00" })
+                Exec("insert into mt_games (name, dtime) values ('a', @p0)", d);
+            int[] Q(params Control[] end)
+            {
+                var rp = new Repeater();
+                Assert.True(new DBQUERYF_MySql(Form(end.Concat(new Control[] { new TextBox { ID = "dtime", Text = "2020-01-02" }, rp }).ToArray()), typeof(GamePage)).Query(rp));
+                return Ids(rp);
+            }
+            Assert.Equal(new[] { 2 }, Q(new TextBox { ID = "dtime1", Text = "2020-01-02" }));   // the end day counts whole
+            Assert.Equal(new[] { 2, 3 }, Q(new TextBox { ID = "dtime1" }));                     // an empty end box sets no upper bound
+            Assert.Equal(new[] { 2, 3 }, Q());                                                   // as does a missing one
         }
 
         [Fact]

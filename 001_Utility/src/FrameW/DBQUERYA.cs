@@ -58,7 +58,8 @@ namespace Utility.FrameW
                     {
                         LoadTblCol(conn);
                     }
-                    string query = "select * from  [" + TableName + "] where " + GetWhere();
+                    string where = GetWhere();
+                    string query = "select * from  [" + TableName + "]" + (where.Length > 0 ? " where " + where : "");
 
                     ctrl.GetType().GetProperty("DataSource").SetValue(ctrl, SqlHelper.ExecuteDataView(conn, CommandType.Text, query), null);
                     ctrl.GetType().GetMethod("DataBind").Invoke(ctrl, null);
@@ -87,7 +88,7 @@ namespace Utility.FrameW
         {
             try
             {
-                using (SqlConnection conn = new SqlConnection(SqlHelper.ConnectionString))
+                using (SqlConnection conn = new SqlConnection(ConnectionString))
                 {
                     SqlParameter[] prams = new SqlParameter[4];
                     prams[0] = new SqlParameter("@tblname", SqlDbType.NVarChar, 50);
@@ -115,7 +116,7 @@ namespace Utility.FrameW
             string where = "", porder = "";
             try
             {
-                using (SqlConnection conn = new SqlConnection(SqlHelper.ConnectionString))
+                using (SqlConnection conn = new SqlConnection(ConnectionString))
                 {
                     if (TblCol == null)
                     {
@@ -178,7 +179,7 @@ namespace Utility.FrameW
         {
             try
             {
-                using (SqlConnection conn = new SqlConnection(SqlHelper.ConnectionString))
+                using (SqlConnection conn = new SqlConnection(ConnectionString))
                 {
                     if (TblCol == null)
                     {
@@ -272,9 +273,10 @@ namespace Utility.FrameW
                                 sb.AppendFormat(" [{0}]={1} and", fieldname, ivalue);
                                 break;
                             case "datetime":
-                                sb.AppendFormat(" {0} between '{1:yyyy/MM/dd 00:00:00}' and '{2:yyyy/MM/dd} 00:00:00' and",
+                                string end = (tagCtrl.FindControl(fieldname + "1") as TextBox)?.Text; //结束日期为空则不设上限
+                                sb.AppendFormat(" {0} between '{1:yyyy/MM/dd 00:00:00}' and '{2:yyyy/MM/dd} 23:59:59' and",
                                      fieldname, svalue,
-                                    (tagCtrl.FindControl(fieldname + "1") as TextBox).Text.Replace("'", "''"));
+                                    string.IsNullOrEmpty(end) ? "9999-12-31" : end.Replace("'", "''"));
                                 break;
                             default:
                                 sb.AppendFormat(" [{0}] like '%{1}%' and", fieldname, svalue);

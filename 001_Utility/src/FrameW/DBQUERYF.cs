@@ -64,7 +64,8 @@ namespace Utility.FrameW
                         LoadTblCol(myConn);
                     }
 
-                    string sql = "select * from  " + TableName + " where " + GetWhere();
+                    string where = GetWhere();
+                    string sql = "select * from  " + TableName + (where.Length > 0 ? " where " + where : "");
 
                     ctrl.GetType().GetProperty("DataSource").SetValue(ctrl, SqlHelper.ExecuteDataView(myConn, CommandType.Text, sql, new SqlParameter[0]), null);
                     ctrl.GetType().GetMethod("DataBind").Invoke(ctrl, null);
@@ -242,7 +243,8 @@ namespace Utility.FrameW
                                     sb.AppendFormat(" [{0}]={1} and", Fieldname, long.Parse(value1.ToString()));
                                     break;
                                 case "datetime":
-                                    sb.AppendFormat(" {0} between '{1:yyyy/MM/dd 00:00:00}' and '{2:yyyy/MM/dd} 00:00:00' and", Fieldname, value1.ToString().Replace("'", "''"), (tagPage.FindControl(Fieldname + "1") as TextBox).Text.Replace("'", "''"));
+                                    string end = (tagPage.FindControl(Fieldname + "1") as TextBox)?.Text; //结束日期为空则不设上限
+                                    sb.AppendFormat(" {0} between '{1:yyyy/MM/dd 00:00:00}' and '{2:yyyy/MM/dd} 23:59:59' and", Fieldname, value1.ToString().Replace("'", "''"), string.IsNullOrEmpty(end) ? "9999-12-31" : end.Replace("'", "''"));
                                    
                                     break;
                                 default:

@@ -82,8 +82,9 @@ namespace Utility.FrameW
                     {
                         LoadTblCol(conn);
                     }
+                    string where = GetWhere();
                     //绑定数据
-                    ctrl.GetType().GetProperty("DataSource").SetValue(ctrl, MyHelper.ExecuteDataView(conn,CommandType.Text, "select * from  " + TableName +" where " + GetWhere(), GetWhereParams()),null);
+                    ctrl.GetType().GetProperty("DataSource").SetValue(ctrl, MyHelper.ExecuteDataView(conn,CommandType.Text, "select * from  " + TableName + (where.Length > 0 ? " where " + where : ""), GetWhereParams()),null);
                     ctrl.GetType().GetMethod("DataBind").Invoke(ctrl,null);
                 }
                 return true;
@@ -110,7 +111,7 @@ namespace Utility.FrameW
             try
             {
 
-                using (MySqlConnection conn = new MySqlConnection(MyHelper.ConnectionString))
+                using (MySqlConnection conn = new MySqlConnection(ConnectionString))
                 {
                     if (TblCol == null)
                     {
@@ -174,7 +175,7 @@ namespace Utility.FrameW
         {
             try
             {
-                using (MySqlConnection conn = new MySqlConnection(MyHelper.ConnectionString))
+                using (MySqlConnection conn = new MySqlConnection(ConnectionString))
                 {
                     if (TblCol == null)
                     {
@@ -258,7 +259,8 @@ namespace Utility.FrameW
                                 case "datetime":
                                     str.AppendFormat(" {0} between @w{1} and @w{1}e and", filedName, fieldI);
                                     WhereParams.Add(new KeyValuePair<string, object>("@w" + fieldI, value));
-                                    WhereParams.Add(new KeyValuePair<string, object>("@w" + fieldI + "e", ((System.Web.UI.WebControls.TextBox)tagPage.FindControl(filedName + "1")).Text + " 00:00:00"));
+                                    string end = (tagPage.FindControl(filedName + "1") as System.Web.UI.WebControls.TextBox)?.Text; //结束日期为空则不设上限
+                                    WhereParams.Add(new KeyValuePair<string, object>("@w" + fieldI + "e", (string.IsNullOrEmpty(end) ? "9999-12-31" : end) + " 23:59:59"));
                                     break;
                                 default:
                                     str.AppendFormat(" `{0}` like @w{1} and", filedName, fieldI);

@@ -64,7 +64,8 @@ namespace Utility.FrameW
                         LoadTblCol(myConn);
                     }
 
-                    string sql = "select * from  " + TableName + " where " + GetWhere();
+                    string where = GetWhere();
+                    string sql = "select * from  " + TableName + (where.Length > 0 ? " where " + where : "");
 
                     ctrl.GetType().GetProperty("DataSource").SetValue(ctrl, OleHelper.ExecuteDataView(myConn, CommandType.Text, sql, new OleDbParameter[0]), null);
                     ctrl.GetType().GetMethod("DataBind").Invoke(ctrl, null);
@@ -90,7 +91,7 @@ namespace Utility.FrameW
 
             try
             {
-                using (OleDbConnection myConn = new OleDbConnection(OleHelper.ConnectionString))
+                using (OleDbConnection myConn = new OleDbConnection(ConnectionString))
                 {
                     if (TblCol == null)
                     {
@@ -121,8 +122,8 @@ namespace Utility.FrameW
                         }
                     }
 
-                    string pageSql = "select top " + psize + " * from (select top " + (pindex * psize)
-                                     + " * from " + TableName + " where " + @where + " " + orderby + ") order by id";
+                    string pageSql = "select top " + psize + " * from " + TableName + " where " + @where + (pindex > 1 ? " and id not in (select top " + ((pindex - 1) * psize)
+                                     + " id from " + TableName + " where " + @where + " " + orderby + ")" : "") + " " + orderby;
 
                     DataSet ds = OleHelper.ExecuteDataSet(myConn, CommandType.Text, pageSql, new OleDbParameter[0]);
 
@@ -156,7 +157,7 @@ namespace Utility.FrameW
 
             try
             {
-                using (OleDbConnection myConn = new OleDbConnection(OleHelper.ConnectionString))
+                using (OleDbConnection myConn = new OleDbConnection(ConnectionString))
                 {
                     if (TblCol == null)
                     {
@@ -180,8 +181,8 @@ namespace Utility.FrameW
 
                     }
 
-                    string wsql = "select top " + psize + " * from (select top " + (pindex * psize)
-                                  + " * from " + TableName + " where " + where + " " + orderby + ") order by id";
+                    string wsql = "select top " + psize + " * from " + TableName + " where (" + where + ")" + (pindex > 1 ? " and id not in (select top " + ((pindex - 1) * psize)
+                                  + " id from " + TableName + " where " + where + " " + orderby + ")" : "") + " " + orderby;
 
                     DataSet ds = OleHelper.ExecuteDataSet(myConn, CommandType.Text, wsql, new OleDbParameter[0]);
 
@@ -244,7 +245,8 @@ namespace Utility.FrameW
                                     sb.AppendFormat(" [{0}]={1} and", Fieldname, long.Parse(value1.ToString()));
                                     break;
                                 case "datetime":
-                                    sb.AppendFormat(" {0} between '{1:yyyy/MM/dd 00:00:00}' and '{2:yyyy/MM/dd} 00:00:00' and", Fieldname, value1.ToString().Replace("'", "''"), (tagPage.FindControl(Fieldname + "1") as TextBox).Text.Replace("'", "''"));
+                                    string end = (tagPage.FindControl(Fieldname + "1") as TextBox)?.Text; //结束日期为空则不设上限
+                                    sb.AppendFormat(" {0} between '{1:yyyy/MM/dd 00:00:00}' and '{2:yyyy/MM/dd} 23:59:59' and", Fieldname, value1.ToString().Replace("'", "''"), string.IsNullOrEmpty(end) ? "9999-12-31" : end.Replace("'", "''"));
                                    
                                     break;
                                 default:
@@ -327,7 +329,7 @@ namespace Utility.FrameW
           
             if (sb.Length>0)
             {
-                return "order by " + sb.ToString().Substring(0,sb.Length-1);
+                return "order by " + sb + "id desc"; //以id收尾使排序唯一，否则top会带出并列的行
             }
 
             return "order by id desc";

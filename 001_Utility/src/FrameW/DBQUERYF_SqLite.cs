@@ -79,7 +79,8 @@ namespace Utility.FrameW
                     LoadTblCol(conn);
                 }
 
-                ctrl.GetType().GetProperty("DataSource").SetValue(ctrl, SQLiteHelper.ExecuteDataView(conn, CommandType.Text, "select * from  " + this.TableName + " where " + GetWhere(), whereParams.ToArray()), null);
+                string where = GetWhere();
+                ctrl.GetType().GetProperty("DataSource").SetValue(ctrl, SQLiteHelper.ExecuteDataView(conn, CommandType.Text, "select * from  " + this.TableName + (where.Length > 0 ? " where " + where : ""), whereParams.ToArray()), null);
 
                 ctrl.GetType().GetMethod("DataBind").Invoke(ctrl, null);
             }
@@ -243,7 +244,8 @@ namespace Utility.FrameW
                                     wheress.AppendFormat(" [{0}]={1} and", pname, AddParam(wv)); //[]保留关键字
                                     break;
                                 case "datetime":
-                                    wheress.AppendFormat(" {0} between {1} and {2} and", pname, AddParam(wv), AddParam((this.tagPage.FindControl(pname + "1") as TextBox).Text + " 00:00:00"));
+                                    string end = (this.tagPage.FindControl(pname + "1") as TextBox)?.Text; //结束日期为空则不设上限
+                                    wheress.AppendFormat(" {0} between {1} and {2} and", pname, AddParam(wv), AddParam((string.IsNullOrEmpty(end) ? "9999-12-31" : end) + " 23:59:59"));
                                     break;
                                 default:
                                     wheress.AppendFormat(" [{0}] like {1} and", pname, AddParam("%" + wv + "%"));
