@@ -73,6 +73,19 @@ namespace FlashV4.Tests
             Assert.Matches("<dt>B</dt>\\s*<dd><a href=\"/flash\\?1\\d{4}.html\">game1\\d{4}</a></dd>", inc);
             Assert.Equal(6 * 3, Count(inc, "<dt><a href=\"/class?"));
             Assert.Equal("", site.Get("/AutoC.aspx"));
+            // A catalogue under 200 rows (category 1 alone, 125): the random panels start at row 100.
+            site.Sql("data", "alter table flist rename to flist_all; create table flist as select * from flist_all where kid=1");
+            try
+            {
+                site.Sql("db", "update site_info set lastgen=0");
+                Assert.Equal("生成完成", site.Get("/AutoC.aspx"));
+                home = site.Get("/");
+                Assert.Equal(390, Count(home, "<a href=\"/flash?") - Count(home, "<dd><a href=\"/flash?"));
+            }
+            finally
+            {
+                site.Sql("data", "drop table flist; alter table flist_all rename to flist");
+            }
         }
 
         [Fact]
@@ -97,6 +110,7 @@ namespace FlashV4.Tests
             Assert.Contains("<li><a href=\"/flash?10001.html\">", site.Get("/class?1_1_1.html"));
             Assert.Contains("<li><a href=\"/flash?10125.html\">", site.Get("/class?1_0_1.html"));
             Assert.Equal(5, Count(site.Get("/class?1_0_9.html"), "<li>"));
+            Assert.Contains("<a href=\"/class?1_0&quot;_1.html\" title=\"第1页\">1</a>", site.Get("/class?1_0%22_2.html"));
         }
 
         [Fact]
@@ -109,6 +123,7 @@ namespace FlashV4.Tests
             Assert.Contains("<a href=\"/class1?2_0_1.html\" title=\"第1页\">1</a> <strong>2</strong>", html);
             Assert.Contains("第2页/共4页", html);
             Assert.Contains("<meta name=\"date\"", html);
+            Assert.Contains("<a href=\"/class1?2_0&quot;_1.html\" title=\"第1页\">1</a>", site.Get("/class1?2_0%22_2.html"));
         }
 
         [Fact]

@@ -37,7 +37,7 @@ namespace FlashV4
                 // not regenerate.
                 if (SQLiteHelper.ExecuteScalar(conn, CommandType.Text, "select count(*) from site_info where lastgen=" + DateTime.Now.DayOfYear + "  limit 1").ToString() == "0") //跨天生成.
                 {
-                    SQLiteHelper.ExecuteNonQuery(conn, CommandType.Text, "update site_info set lastgen=" + DateTime.Now.DayOfYear);
+                    if (SQLiteHelper.ExecuteNonQuery(conn, CommandType.Text, "update site_info set lastgen=" + DateTime.Now.DayOfYear + " where lastgen is not " + DateTime.Now.DayOfYear) == 0) return;
                     this.rand = new Random();
                     dic = new Dictionary<string, string>();
                     //读取模板
@@ -73,7 +73,9 @@ namespace FlashV4
                     }
                     int rowcount = 0;
                     // The row count is cached in the session when present; otherwise the count is
-                    // reduced by 100 to keep random offsets clear of the table end.
+                    // reduced by 100 to keep random offsets clear of the table end. The bound is kept
+                    // at least 100, as on Index.aspx, so a catalogue under 200 rows starts every random
+                    // panel at row 100 instead of throwing.
                     if (Session["rowcount"] == null)
                     {
                         rowcount = Convert.ToInt32(SQLiteHelper.ExecuteScalar(conn, CommandType.Text, "select count(*)-100  from flist"));
@@ -82,6 +84,7 @@ namespace FlashV4
                     {
                         rowcount = Convert.ToInt32(Session["rowcount"]);
                     }
+                    if (rowcount < 100) rowcount = 100;
                     //自动更新类型的.
                     dic["rpl1"] = "select  id,name,url1  from flist  limit " + rand.Next(100, rowcount) + ",10";
                     dic["rpl2"] = "select  id,name,url1  from flist  limit " + rand.Next(100, rowcount) + ",10";

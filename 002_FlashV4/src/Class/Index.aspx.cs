@@ -192,11 +192,11 @@ namespace FlashV4.Class
                 eNum = pcount;
             if (sNum > 1)
             {
-                fpage = string.Format("<a href=\"/class?{0}_{1}_1.html\" >首页</a>  <a href=\"/class?{0}_{1}_{2}.html\">上一页</a>", cid, od, (pindex - 1 > 1 ? pindex - 1 : 1));
+                fpage = string.Format("<a href=\"/class?{0}_{1}_1.html\" >首页</a>  <a href=\"/class?{0}_{1}_{2}.html\">上一页</a>", cid, HttpUtility.HtmlEncode(od), (pindex - 1 > 1 ? pindex - 1 : 1));
             }
             if (eNum < pcount)
             {
-                npage = string.Format(" <a href=\"/class?{0}_{1}_{2}.html\">下一页</a>  <a  href=\"/class?{0}_{1}_{3}.html\">尾页</a> ", cid, od, (pindex + 1 <= pcount ? pindex + 1 : pcount), pcount);
+                npage = string.Format(" <a href=\"/class?{0}_{1}_{2}.html\">下一页</a>  <a  href=\"/class?{0}_{1}_{3}.html\">尾页</a> ", cid, HttpUtility.HtmlEncode(od), (pindex + 1 <= pcount ? pindex + 1 : pcount), pcount);
             }
             for (int i = sNum; i <= eNum; i++)
             {
@@ -206,7 +206,7 @@ namespace FlashV4.Class
                 }
                 else
                 {
-                    num.Append(string.Format(" <a href=\"/class?{0}_{1}_{2}.html\" title=\"第{2}页\">{2}</a> ", cid, od, i));
+                    num.Append(string.Format(" <a href=\"/class?{0}_{1}_{2}.html\" title=\"第{2}页\">{2}</a> ", cid, HttpUtility.HtmlEncode(od), i));
                 }
             }
             return fpage + num.ToString() + npage;

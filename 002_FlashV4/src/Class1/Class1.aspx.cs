@@ -149,18 +149,18 @@ namespace FlashV4.Class1
             if (p1 > 1)
             {
                 pfirst = string.Format("<a href=\"/class1?{0}_{1}_1.html\" >首页</a>  <a href=\"/class1?{0}_{1}_{2}.html\">上一页</a>",
-                    cid, od, ((pindex - 1) > 1) ? (pindex - 1) : 1);
+                    cid, HttpUtility.HtmlEncode(od), ((pindex - 1) > 1) ? (pindex - 1) : 1);
             }
             if (p2 < pcount)
             {
                 string linkS = " <a href=\"/class1?{0}_{1}_{2}.html\">下一页</a>  <a  href=\"/class1?{0}_{1}_{3}.html\">尾页</a> ";
-                plast = string.Format(linkS, cid, od, ((pindex + 1) <= pcount) ? (pindex + 1) : pcount, pcount);
+                plast = string.Format(linkS, cid, HttpUtility.HtmlEncode(od), ((pindex + 1) <= pcount) ? (pindex + 1) : pcount, pcount);
             }
             for (int ii = p1; ii <= p2; ii++)
             {
                 if (ii == pindex)
                     sb.Append("<strong>" + ii.ToString() + "</strong>");
-                else sb.Append(string.Format(" <a href=\"/class1?{0}_{1}_{2}.html\" title=\"第{2}页\">{2}</a> ", cid, od, ii));
+                else sb.Append(string.Format(" <a href=\"/class1?{0}_{1}_{2}.html\" title=\"第{2}页\">{2}</a> ", cid, HttpUtility.HtmlEncode(od), ii));
             }
             return pfirst + sb.ToString() + plast;
 
