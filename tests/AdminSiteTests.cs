@@ -168,6 +168,21 @@ namespace FlashV4.Tests
         }
 
         [Fact]
+        public void AdvEditors_MissingFirstFileKeepsTheOthers()
+        {
+            foreach (string e in new[] { "AdvIndex idx", "AdvClass cls" })
+            {
+                string path = "/Bask/" + e.Split(' ')[0] + ".aspx", f = Path.Combine(site.Root, "adv", e.Split(' ')[1]);
+                string two = File.ReadAllText(f + "2.html"), three = File.ReadAllText(f + "3.html");
+                File.Delete(f + "1.html");
+                string html = Get(path);
+                Assert.Equal(three, Field(html, "adv3"));
+                Assert.Contains("修改完成.", site.AdminSubmit(path, html, "adv1", "<b>新</b>", "Button1", "保存"));
+                Assert.Equal("<b>新</b>|" + two + "|" + three, File.ReadAllText(f + "1.html") + "|" + File.ReadAllText(f + "2.html") + "|" + File.ReadAllText(f + "3.html"));
+            }
+        }
+
+        [Fact]
         public void BaseWebInfo_SavesSiteInfoAndRebuildsFoot()
         {
             string html = Get("/Bask/Base_WebInfo.aspx");

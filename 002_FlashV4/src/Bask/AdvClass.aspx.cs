@@ -36,21 +36,22 @@ namespace FlashV4.Bask
             {
                 // The three advert files are loaded only on the first GET so that postbacks keep
                 // the edited text.
-                System.IO.StreamReader sr = new System.IO.StreamReader(Server.MapPath(@"/adv/cls1.html"), System.Text.Encoding.Default);
+                System.IO.StreamReader sr = new System.IO.StreamReader(new System.IO.FileStream(Server.MapPath(@"/adv/cls1.html"), System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.Read), System.Text.Encoding.Default);
                 adv1.Text = sr.ReadToEnd();
                 sr.Close();
-                sr = new System.IO.StreamReader(Server.MapPath(@"/adv/cls2.html"), System.Text.Encoding.Default);
+                sr = new System.IO.StreamReader(new System.IO.FileStream(Server.MapPath(@"/adv/cls2.html"), System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.Read), System.Text.Encoding.Default);
                 adv2.Text = sr.ReadToEnd();
                 sr.Close();
-                sr = new System.IO.StreamReader(Server.MapPath(@"/adv/cls3.html"), System.Text.Encoding.Default);
+                sr = new System.IO.StreamReader(new System.IO.FileStream(Server.MapPath(@"/adv/cls3.html"), System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.Read), System.Text.Encoding.Default);
                 adv3.Text = sr.ReadToEnd();
                 sr.Close();
             }
             catch (Exception ec)
             {
-                // A missing file stops the loading, leaving later boxes empty; the error is only
-                // logged.
+                // A missing file is created empty and read as such; a file that cannot be read
+                // stops the loading, leaving later boxes empty, and the message says so.
                 Utility.ErrorHandler.ErrTarget.SaveExceptionToLog(ec);
+                JsStr = JsShow.GetShow("读取数据错误.");
             }
         }
         /// <summary>

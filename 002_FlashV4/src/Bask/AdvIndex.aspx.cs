@@ -46,21 +46,21 @@ namespace FlashV4.Bask
             {
                 // Reader and writer both use Encoding.Default, so the files keep one encoding
                 // across edits.
-                System.IO.StreamReader ss1 = new System.IO.StreamReader(Server.MapPath("/adv/idx1.html"), System.Text.Encoding.Default);
+                System.IO.StreamReader ss1 = new System.IO.StreamReader(new System.IO.FileStream(Server.MapPath("/adv/idx1.html"), System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.Read), System.Text.Encoding.Default);
                 adv1.Text = ss1.ReadToEnd();
                 ss1.Close();
-                ss1 = new System.IO.StreamReader(Server.MapPath("/adv/idx2.html"), System.Text.Encoding.Default);
+                ss1 = new System.IO.StreamReader(new System.IO.FileStream(Server.MapPath("/adv/idx2.html"), System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.Read), System.Text.Encoding.Default);
                 adv2.Text = ss1.ReadToEnd();
                 ss1.Close();
-				// The files are read in order. If one fails, the textboxes after it stay empty and
-				// the error is only logged.
-				ss1 = new System.IO.StreamReader(Server.MapPath("/adv/idx3.html"), System.Text.Encoding.Default);
+				// The files are read in order; a missing one is created empty. If one cannot be read,
+				// the textboxes after it stay empty and the message says so.
+				ss1 = new System.IO.StreamReader(new System.IO.FileStream(Server.MapPath("/adv/idx3.html"), System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.Read), System.Text.Encoding.Default);
                 adv3.Text = ss1.ReadToEnd();
                 ss1.Close();
             }
             catch (Exception ex)
             {
-                Utility.ErrorHandler.ErrTarget.SaveExceptionToLog(ex); return;
+                Utility.ErrorHandler.ErrTarget.SaveExceptionToLog(ex); JsStr = JsShow.GetShow("读取数据错误."); return;
             }
         }
 
