@@ -61,7 +61,7 @@ namespace FlashV4
 
         private string GetRand(int min, int max)
         {
-            string codeType = ConfigurationManager.AppSettings["codeType"].ToString();
+            string codeType = ConfigurationManager.AppSettings["codeType"];
             if (codeType == null)
             {
                 return GetCodeStr(min, max, NUM + STR + STR1);
@@ -140,11 +140,12 @@ namespace FlashV4
                     fontSize = random.Next(12, 20);
                     font = new System.Drawing.Font(fontItems[random.Next(fontItems.Length)], fontSize, FontStyle.Regular);
                     g.DrawString(code[i].ToString(), font, brushItems[random.Next(brushItems.Length)], i * 20, random.Next(20));
+                    font.Dispose();
                 }
                 int i1, i2;
                 i1 = random.Next(2, 6);
                 i2 = random.Next(2, 4);
-                image = TwistImage(image, true, i1, i2);
+                using (Bitmap src = image) image = TwistImage(src, true, i1, i2);
                 MemoryStream mem = new MemoryStream();
                 image.Save(mem, ImageFormat.Jpeg);
                 Response.ClearContent();
@@ -171,7 +172,7 @@ namespace FlashV4
 
             Bitmap destBmp = new Bitmap(srcBmp.Width, srcBmp.Height);
             Graphics graph = Graphics.FromImage(destBmp);
-            graph.FillRectangle(new SolidBrush(Color.White), 0, 0, destBmp.Width, destBmp.Height);
+            graph.FillRectangle(Brushes.White, 0, 0, destBmp.Width, destBmp.Height);
             graph.Dispose();
 
             double dBaseAxisLen = bXDir ? (double)destBmp.Height : (double)destBmp.Width;

@@ -78,7 +78,7 @@ namespace FlashV4
                                 redes += " 网友 ";
                             else
                                 redes += dtr["uid"].ToString();
-                            redes += " 发表于 " + string.Format("{0:yyyy-MM-dd hh:mm:ss}", DateTime.Now) + "</legend>";
+                            redes += " 发表于 " + string.Format("{0:yyyy-MM-dd HH:mm:ss}", dtr["dtime"]) + "</legend>";
                             redes += dtr["redes"].ToString() + dtr["des"] + "</fieldset>";
                             SQLiteHelper.ExecuteNonQuery(conn, CommandType.Text, "update replays set redes=@redes where id=@id",
                                                          new SQLiteParameter[]

@@ -64,6 +64,7 @@ namespace FlashV4.Bask {
                 sw.Close();
             } catch (Exception ex) {
                 ErrTarget.SaveExceptionToLog(ex);
+                throw;
             }
 
         }

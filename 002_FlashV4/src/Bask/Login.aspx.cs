@@ -76,7 +76,7 @@ namespace FlashV4.Bask
                     SQLiteHelper.ExecuteNonQuery(conn, CommandType.Text, "update admin set lgtimes=lgtimes+1,lastip=@ip,lasttime=datetime('now') where username=@u",
                         new SQLiteParameter("@ip", ip), new SQLiteParameter("@u", u));
                     JsStr = JsShow.GetShow("登录成功");
-                    JsStr = JsShow.GetRun("location.href='Console.html';");
+                    JsStr += JsShow.GetRun("location.href='Console.html';");
                 }
             }
             catch (Exception err)

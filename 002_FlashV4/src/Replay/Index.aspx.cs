@@ -75,11 +75,12 @@ namespace FlashV4.Replay
             {
                 this.id = str[0];
             }
-            // A page number is read only when exactly one underscore is present; int.Parse throws
-            // on a non-numeric part.
-            if (str.Length == 2)
+            // A page number is read only when exactly one underscore is present; a non-numeric
+            // part leaves page 1.
+            int p;
+            if (str.Length == 2 && int.TryParse(str[1], out p))
             {
-                this.Pindex = int.Parse(str[1]);
+                this.Pindex = p;
             }
         }
         /// <summary>
@@ -96,8 +97,9 @@ namespace FlashV4.Replay
                     conn.SetPassword(SQLiteHelper.dbpwd);
                 }
                 // The item is looked up in the DataConnStr database; an unknown id leaves no row,
-                // and Rows[0] throws outside any catch.
+                // and the page shows no item.
                 DataTable dt = SQLiteHelper.ExecuteDataTable(conn, CommandType.Text, "select * from flist where id=@id", new SQLiteParameter[] { new SQLiteParameter("@id", id) });
+                if (dt.Rows.Count == 0) return;
                 DataRow dr = dt.Rows[0];
                 cid = dr["kid"].ToString();
                 name = dr["name"].ToString();

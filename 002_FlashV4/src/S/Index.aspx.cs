@@ -62,11 +62,11 @@ namespace FlashV4.S
             }
             if (!IsPostBack)
             {
-                // Only the first GET reads the page number; int.Parse throws on a non-numeric "p",
-                // and this call is outside LoadData's try block.
-                if (!string.IsNullOrEmpty(Request.QueryString["p"]))
+                // Only the first GET reads the page number; a missing or non-numeric "p" leaves page 1.
+                int p;
+                if (int.TryParse(Request.QueryString["p"], out p))
                 {
-                    this.Pindex = int.Parse(Request.QueryString["p"]);
+                    this.Pindex = p;
                 }
                 LoadData();
             }
