@@ -37,7 +37,7 @@ namespace FlashV4
                 // not regenerate.
                 if (SQLiteHelper.ExecuteScalar(conn, CommandType.Text, "select count(*) from site_info where lastgen=" + DateTime.Now.DayOfYear + "  limit 1").ToString() == "0") //跨天生成.
                 {
-                    if (SQLiteHelper.ExecuteNonQuery(conn, CommandType.Text, "update site_info set lastgen=" + DateTime.Now.DayOfYear + " where lastgen is not " + DateTime.Now.DayOfYear) == 0) return;
+                    if (SQLiteHelper.ExecuteNonQuery(conn, CommandType.Text, "update site_info set lastgen=@d where lastgen is not @d", new SQLiteParameter("@d", DateTime.Now.DayOfYear)) == 0) return;
                     this.rand = new Random();
                     dic = new Dictionary<string, string>();
                     //读取模板

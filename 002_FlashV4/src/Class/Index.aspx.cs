@@ -60,12 +60,12 @@ namespace FlashV4.Class
             }
             if (rp.Length == 2)
             {
-                Pindex = int.Parse(rp[1]);
+                if (!int.TryParse(rp[1], out Pindex)) Pindex = 1;
             }
             if (rp.Length == 3)
             {
                 od = rp[1];
-                Pindex = int.Parse(rp[2]);
+                if (!int.TryParse(rp[2], out Pindex)) Pindex = 1;
             }
             if (string.IsNullOrEmpty(od))
             {

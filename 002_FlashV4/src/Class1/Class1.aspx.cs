@@ -52,11 +52,11 @@ namespace FlashV4.Class1
             { cid = qdata[0]; }
 
             if(qdata.Length==2)
-            { Pindex = int.Parse(qdata[1]); }
+            { if (!int.TryParse(qdata[1], out Pindex)) Pindex = 1; }
             if (qdata.Length == 3)
             {
                 od = qdata[1];
-                Pindex = int.Parse(qdata[2]);
+                if (!int.TryParse(qdata[2], out Pindex)) Pindex = 1;
             }
             if(string.IsNullOrEmpty(od))
             { od = "0"; }
