@@ -95,17 +95,17 @@ namespace FlashV4.Tests
             Assert.Equal(s, E.Des_Decrypt(E.Des_Encrypt(s, "k", "iv"), "k", "iv"));
             Assert.NotEqual(E.Des_Encrypt(s, "k"), E.Des_Encrypt(s, "k", "iv"));
             Assert.NotEqual(s, Failed(() => E.Des_Decrypt(E.Des_Encrypt(s, "k"), "other")));
+            Assert.Equal(s, E.Des_Decrypt(E.Des_Encrypt(s, "游戏密钥", "向量"), "游戏密钥", "向量"));
         }
 
-        // Job 26: digests of "abc" (FIPS 180 / RFC 1321). The library writes each byte with ToString("x"), no zero padding.
+        // Job 26: digests of "abc" (FIPS 180 / RFC 1321); each has bytes below 16 (01, 06, 0a), written with both hex digits.
         [Fact]
         public void Encryption_Digests()
         {
-            Func<string, string> unpadded = hex => Regex.Replace(hex, "..", m => Convert.ToByte(m.Value, 16).ToString("x"));
-            Assert.Equal(unpadded("900150983cd24fb0d6963f7d28e17f72"), E.MD5("abc"));
-            Assert.Equal(unpadded("a9993e364706816aba3e25717850c26c9cd0d89d"), E.SHA1("abc"));
-            Assert.Equal(unpadded("ba7816bf8f01cfea414140de5dae2223b00361a396177a9cb410ff61f20015ad"), E.SHA256("abc"));
-            Assert.Equal(unpadded("ddaf35a193617abacc417349ae20413112e6fa4e89a97ea20a9eeee64b55d39a2192992a274fc1a836ba3c23a3feebbd454d4423643ce80e2a9ac94fa54ca49f"), E.SHA512("abc"));
+            Assert.Equal("900150983cd24fb0d6963f7d28e17f72", E.MD5("abc"));
+            Assert.Equal("a9993e364706816aba3e25717850c26c9cd0d89d", E.SHA1("abc"));
+            Assert.Equal("ba7816bf8f01cfea414140de5dae2223b00361a396177a9cb410ff61f20015ad", E.SHA256("abc"));
+            Assert.Equal("ddaf35a193617abacc417349ae20413112e6fa4e89a97ea20a9eeee64b55d39a2192992a274fc1a836ba3c23a3feebbd454d4423643ce80e2a9ac94fa54ca49f", E.SHA512("abc"));
             // FormsAuthentication puts Mono's web configuration in place of the domain's: run it in a domain of its own.
             using (var d = new Domain(""))
                 Assert.Equal("A9993E364706816ABA3E25717850C26C9CD0D89D 900150983CD24FB0D6963F7D28E17F72", d.Run(() => E.HashPassword("abc", "sha1") + " " + E.HashPassword("abc", "md5")));

@@ -22,9 +22,13 @@ namespace Utility.Encryption
             IV = IV + "12345678";
             key = key.Substring(0, 8);
             IV = IV.Substring(0, 8);
+            //中文等非ASCII字符的UTF8字节多于8个，只取前8个字节
+            byte[] keyBytes = Encoding.UTF8.GetBytes(key), ivBytes = Encoding.UTF8.GetBytes(IV);
+            Array.Resize(ref keyBytes, 8);
+            Array.Resize(ref ivBytes, 8);
             SymmetricAlgorithm sa = new DESCryptoServiceProvider();
-            sa.Key = Encoding.UTF8.GetBytes(key);
-            sa.IV = Encoding.UTF8.GetBytes(IV);
+            sa.Key = keyBytes;
+            sa.IV = ivBytes;
             ICryptoTransform ct = sa.CreateEncryptor();
             byte[] byt = Encoding.UTF8.GetBytes(originalValue);
             MemoryStream ms = new MemoryStream();
@@ -59,9 +63,13 @@ namespace Utility.Encryption
             IV = IV + "12345678";
             key = key.Substring(0, 8);
             IV = IV.Substring(0, 8);
+            //中文等非ASCII字符的UTF8字节多于8个，只取前8个字节
+            byte[] keyBytes = Encoding.UTF8.GetBytes(key), ivBytes = Encoding.UTF8.GetBytes(IV);
+            Array.Resize(ref keyBytes, 8);
+            Array.Resize(ref ivBytes, 8);
             SymmetricAlgorithm sa = new DESCryptoServiceProvider();
-            sa.Key = Encoding.UTF8.GetBytes(key);
-            sa.IV = Encoding.UTF8.GetBytes(IV);
+            sa.Key = keyBytes;
+            sa.IV = ivBytes;
             ICryptoTransform ct = sa.CreateDecryptor();
             byte[] byt = Convert.FromBase64String(encryptedValue);
             MemoryStream ms = new MemoryStream();

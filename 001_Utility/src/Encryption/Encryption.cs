@@ -112,7 +112,7 @@ namespace Utility.Encryption
             string tmp = "";
             for (int i = 0; i < s.Length; i++)
             {
-                tmp += s[i].ToString("x");
+                tmp += s[i].ToString("x2");
             }
             m5.Clear();
             return tmp;
@@ -129,7 +129,7 @@ namespace Utility.Encryption
             string tmp = "";
             for (int i = 0; i < by.Length; i++)
             {
-                tmp += by[i].ToString("x");
+                tmp += by[i].ToString("x2");
             }
             return tmp;
         }
@@ -145,7 +145,7 @@ namespace Utility.Encryption
             string tmp = "";
             for (int i = 0; i < by.Length; i++)
             {
-                tmp += by[i].ToString("x");
+                tmp += by[i].ToString("x2");
             }
             return tmp;
         }
@@ -161,7 +161,7 @@ namespace Utility.Encryption
             string tmp = "";
             for (int i = 0; i < by.Length; i++)
             {
-                tmp += by[i].ToString("x");
+                tmp += by[i].ToString("x2");
             }
             return tmp;
         }
