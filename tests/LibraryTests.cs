@@ -124,6 +124,7 @@ namespace FlashV4.Tests
         }
 
         // Issue 3 and job 27: ErrorSaveType picks the log; each day's file reads back.
+        // Entries logged at once by several requests are all kept.
         [Fact]
         public void ErrorHandler_WritesDailyLog()
         {
@@ -146,6 +147,11 @@ namespace FlashV4.Tests
                 Assert.Contains("Optional_Text_2: opt2", r[0]);
                 Assert.Contains("Error_Description: plain message", r[0]);
                 Assert.Contains("Error_Description: plain message", r[1]);
+                Assert.Equal("100", d.Run(() =>
+                {
+                    LogAtOnce();
+                    return Regex.Matches(File.ReadAllText(Dir + "ErrLog" + DateTime.Now.ToString("yyyyMMdd") + ".txt"), "Error_Description: busy").Count.ToString();
+                }));
             }
             using (var d = new Domain(string.Format(settings, "XML", "false")))
             {
@@ -158,7 +164,22 @@ namespace FlashV4.Tests
                     return string.Join("|", ds.Tables[0].Rows.Cast<DataRow>().Select(row => row["Error_Type"] + "," + row["Error_Description"] + "," + row["Optional_Text_1"]));
                 });
                 Assert.Equal("System.InvalidOperationException,boom,opt1|Error Message,plain message,", r);
+                Assert.Equal("100", d.Run(() =>
+                {
+                    LogAtOnce();
+                    var ds = new DataSet();
+                    ds.ReadXml(Dir + "ErrLog" + DateTime.Now.ToString("yyyyMMdd") + ".xml");
+                    return ds.Tables[0].Select("Error_Description = 'busy'").Length.ToString();
+                }));
             }
+        }
+
+        /// <summary>Requests share one handler: four threads log "busy" 25 times each at once.</summary>
+        private static void LogAtOnce()
+        {
+            var ts = Enumerable.Range(0, 4).Select(i => new Thread(() => { for (int j = 0; j < 25; j++) ErrorHandler.ErrTarget.SaveExceptionToLog("busy"); })).ToArray();
+            foreach (var t in ts) t.Start();
+            foreach (var t in ts) t.Join();
         }
 
         // Job 28: Mono keeps HKCU under the home directory.

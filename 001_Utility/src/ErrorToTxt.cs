@@ -9,6 +9,9 @@ namespace Utility
     /// </summary>
     public class ErrorToTxt : ErrorBase
     {
+        //各请求共用一个实例，同时追加须逐个进行
+        private static readonly object LogLock = new object();
+
         protected String LogFilePath
         {
             get { return ErrorToXml.ErrorLogFile + "ErrLog" + System.DateTime.Now.ToString("yyyyMMdd") + ".txt"; }
@@ -43,7 +46,10 @@ namespace Utility
                 sb.AppendLine("Optional_Text_1: " + optitem1);
                 sb.AppendLine("Optional_Text_2: " + optitem2);
                 sb.AppendLine("************************************************************************/");
-                File.AppendAllText(LogFilePath, sb.ToString(), Encoding.UTF8);
+                lock (LogLock)
+                {
+                    File.AppendAllText(LogFilePath, sb.ToString(), Encoding.UTF8);
+                }
                 if (ErrorToXml.ErrToConsole)
                 {
                     Console.WriteLine(sb.ToString());

@@ -18,6 +18,8 @@ namespace Utility
         protected String _errorlogfilepath;
         protected String _errorlogfilepathOriginal;
         private DateTime LastCreated;
+        //各实例写同一日志文件，读改写须逐个进行
+        private static readonly object LogLock = new object();
         public ErrorToXml()
         {
             _errorlogfilepathOriginal = ErrorLogFile;
@@ -37,7 +39,7 @@ namespace Utility
         {
             //如果陈旧日志的启用日期小于当前启用日期，则创建新的日志文件
             DateTime dt = LastCreated.AddDays(1);
-            if (System.DateTime.Now.Date > dt.Date)
+            if (System.DateTime.Now.Date >= dt.Date)
             {
                 string _name = System.DateTime.Now.ToString("yyyyMMdd");
                 _errorlogfilepath = _errorlogfilepathOriginal + "ErrLog" + _name + ".xml";
@@ -86,6 +88,7 @@ namespace Utility
         public override void SaveExceptionToLog(string errorMsg)
         {
             //Save the date, time, and error message.
+            lock (LogLock)
             try
             {
                 CheckLastModified();
@@ -126,6 +129,7 @@ namespace Utility
         {
             //Save the date, time, method where error occurred, and error message.
             //(Optional String for any item that was needed to create the error.)
+            lock (LogLock)
             try
             {
                 CheckLastModified();
