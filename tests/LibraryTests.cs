@@ -366,6 +366,7 @@ namespace FlashV4.Tests
             Assert.Equal("01-008", CharHelper.ToString("01-", "7", 3));
             Assert.Equal("it`s", Symbol.Comma("it's"));
             Assert.Equal("<script>alert('done');</script>", JsShow.GetShow("done"));
+            Assert.Equal("<script>alert('it\\u0027s done');</script>", JsShow.GetShow("it's done"));
             Assert.Equal("<script> location.href='/'; </script>", JsShow.GetRun("location.href='/';"));
             Assert.Empty(Encode.NoBom_UTF8.GetPreamble());
             foreach (string on in new[] { "true", "false" })

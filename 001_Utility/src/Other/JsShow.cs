@@ -6,16 +6,16 @@ namespace Utility.Other
     {
         public static void MsgShow(string s)
         {
-            HttpContext.Current.Response.Write("<script>alert('" + s + "');</script>");
+            HttpContext.Current.Response.Write("<script>alert('" + HttpUtility.JavaScriptStringEncode(s) + "');</script>");
         }
         public static void Confirm(string s, string express, string express1)
         {
-            HttpContext.Current.Response.Write("<script>if(confirm('" + s + "')){" + express + "}else{" + express1 + "}</script>");
+            HttpContext.Current.Response.Write("<script>if(confirm('" + HttpUtility.JavaScriptStringEncode(s) + "')){" + express + "}else{" + express1 + "}</script>");
         }
 
         public static void Redirect(string s)
         {
-            HttpContext.Current.Response.Write("<script> document.location='" + s + "'; </script>");
+            HttpContext.Current.Response.Write("<script> document.location='" + HttpUtility.JavaScriptStringEncode(s) + "'; </script>");
         }
 
         public static void Run(string s)
@@ -25,7 +25,7 @@ namespace Utility.Other
 
         public static string GetShow(string s)
         {
-            return "<script>alert('" + s + "');</script>";
+            return "<script>alert('" + HttpUtility.JavaScriptStringEncode(s) + "');</script>";
         }
 
         public static string GetRun(string s)
