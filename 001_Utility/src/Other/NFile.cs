@@ -6,6 +6,8 @@ using System.Data;
 using Utility.DB;
 using System.Data.SqlClient;
 using System.Drawing;
+using System.Text.RegularExpressions;
+using System.Threading;
 
 namespace Utility.Other
 {
@@ -23,6 +25,7 @@ namespace Utility.Other
         public string DateFolder;
         public string FileSize;
         private string _path;
+        private static int seq;
 
         public NFile()
         {
@@ -36,7 +39,7 @@ namespace Utility.Other
             try
             {
                 SetParameter(file.FileName);
-                if (fc.Allow.Contains(FileExt) == false)
+                if (FileExt == "" || Array.IndexOf(Regex.Split(fc.Allow, @"\W+"), FileExt) < 0)
                 {
                     throw new Exception("Invalid file Ext, refuse to receive.");
                 }
@@ -58,7 +61,7 @@ namespace Utility.Other
             try
             {
                 SetParameter(fileName);
-                if (fc.Allow.Contains(FileExt) == false)
+                if (FileExt == "" || Array.IndexOf(Regex.Split(fc.Allow, @"\W+"), FileExt) < 0)
                 {
                     throw new Exception("Invalid file Ext, refuse to receive.");
                 }
@@ -80,7 +83,7 @@ namespace Utility.Other
             try
             {
                 SetParameter(fileName);
-                if (fc.Allow.Contains(FileExt) == false)
+                if (FileExt == "" || Array.IndexOf(Regex.Split(fc.Allow, @"\W+"), FileExt) < 0)
                 {
                     throw new Exception("Invalid file Ext, refuse to receive.");
                 }
@@ -104,19 +107,20 @@ namespace Utility.Other
         {
             try
             {
-                Image img = Image.FromFile(_path);
-                int owidth = img.Width;
-                int oheight = img.Height;
-                Image newimg;
+                using (Image img = Image.FromFile(_path))
+                {
+                    int owidth = img.Width;
+                    int oheight = img.Height;
 
-                Image.GetThumbnailImageAbort abort = new Image.GetThumbnailImageAbort(ThumbnailCallback);
-                iheight = oheight * iwidth / owidth;
+                    Image.GetThumbnailImageAbort abort = new Image.GetThumbnailImageAbort(ThumbnailCallback);
+                    iheight = oheight * iwidth / owidth;
 
-                newimg = img.GetThumbnailImage(iwidth, iheight, abort, IntPtr.Zero);
-                FullFileName = FilePath + FileName.Replace(".", "_" + (temp_i++) + ".");
-                newimg.Save(((fc.FolderRoot) + FullFileName).Replace('/', '\\'));
-                img.Dispose();
-                newimg.Dispose();
+                    using (Image newimg = img.GetThumbnailImage(iwidth, iheight, abort, IntPtr.Zero))
+                    {
+                        FullFileName = FilePath + FileName.Replace(".", "_" + (temp_i++) + ".");
+                        newimg.Save(((fc.FolderRoot) + FullFileName).Replace('/', '\\'));
+                    }
+                }
             }
             catch
             {
@@ -128,7 +132,7 @@ namespace Utility.Other
         {
             _FileName = filename.Substring(filename.LastIndexOf('\\') + 1).ToLower();
             FileExt = _FileName.Substring(_FileName.LastIndexOf('.') + 1);
-            FileName = DateTime.Now.ToString("yyyyMMddHHmmssfff") + "." + FileExt;
+            FileName = DateTime.Now.ToString("yyyyMMddHHmmssfff") + (Interlocked.Increment(ref seq) % 1000).ToString("000") + "." + FileExt;
             DateFolder = DateTime.Now.ToString("yyyy-MM-dd-").Replace('-', '/');
             if (fc.OneFolder == true)
             {

@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Configuration;
 using System.IO;
+using System.Threading;
 
 
 namespace Utility.Other
@@ -30,6 +31,7 @@ namespace Utility.Other
 
         private string FileName;
         private string _path;
+        private static int seq;
         private ErrorBase err;
 
         // 构造函数
@@ -50,24 +52,24 @@ namespace Utility.Other
             {
 
                 SetParameter(oldname);
-                Image img = Image.FromFile(oldname);//原图
-                int imgWidth = img.Width;
-                int imgHeight = img.Height;
+                using (Image img = Image.FromFile(oldname))//原图
+                {
+                    int imgWidth = img.Width;
+                    int imgHeight = img.Height;
 
-                // iWidth must be set beforehand. Height keeps the aspect ratio using integer
-                // division, e.g. 600x400 at width 150 gives 100.
-                Image.GetThumbnailImageAbort myCallback = new Image.GetThumbnailImageAbort(ThumbnailCallback);
-                // 计算缩略图的高度
-                iHeight = imgHeight * iWidth / imgWidth;
+                    // iWidth must be set beforehand. Height keeps the aspect ratio using integer
+                    // division, e.g. 600x400 at width 150 gives 100.
+                    Image.GetThumbnailImageAbort myCallback = new Image.GetThumbnailImageAbort(ThumbnailCallback);
+                    // 计算缩略图的高度
+                    iHeight = imgHeight * iWidth / imgWidth;
 
-                Image bitmapNew;
-                // 生成缩略图
-                bitmapNew = img.GetThumbnailImage(iWidth, iHeight, myCallback, System.IntPtr.Zero);
-
-                // 保存缩略图
-                bitmapNew.Save(_path);
-                img.Dispose();
-                bitmapNew.Dispose();
+                    // 生成缩略图
+                    using (Image bitmapNew = img.GetThumbnailImage(iWidth, iHeight, myCallback, System.IntPtr.Zero))
+                    {
+                        // 保存缩略图
+                        bitmapNew.Save(_path);
+                    }
+                }
             }
             catch
             {
@@ -91,9 +93,9 @@ namespace Utility.Other
             // With no dot, the whole lowercased file name becomes the extension.
             fileExt = tempFilename.Substring(tempFilename.LastIndexOf('.') + 1);
 
-            // This is a millisecond timestamp, so two calls within the same millisecond produce
-            // the same name.
-            FileName = DateTime.Now.ToString("yyyyMMddHHmmssfff") + "." + fileExt;
+            // A millisecond timestamp and a sequence number, so two calls within the same
+            // millisecond produce different names.
+            FileName = DateTime.Now.ToString("yyyyMMddHHmmssfff") + (Interlocked.Increment(ref seq) % 1000).ToString("000") + "." + fileExt;
 
             // A '/' in a format string becomes the culture's date separator, so '-' is formatted
             // and swapped afterwards, giving yyyy/MM/dd/.
