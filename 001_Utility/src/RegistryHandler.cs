@@ -69,6 +69,10 @@ namespace Utility
                 {
                     return null;
                 }
+                finally
+                {
+                    sk1.Close();
+                }
             }
         }
 
@@ -86,7 +90,7 @@ namespace Utility
                 RegistryKey rk = baseKey;
                 RegistryKey sk1 = rk.CreateSubKey(subKey);//Get into the subkey defined above.
                 //Save the value.
-                sk1.SetValue(keyName, value);
+                using (sk1) sk1.SetValue(keyName, value);
             }
             catch (Exception)
             {
@@ -111,7 +115,7 @@ namespace Utility
                 //Delete the key from the registry.
                 if (sk != null)
                 {
-                    sk.DeleteValue(keyName);
+                    using (sk) sk.DeleteValue(keyName);
                 }
             }
             catch (Exception)
@@ -160,7 +164,7 @@ namespace Utility
                 RegistryKey sk = rk.OpenSubKey(subKey);
                 if (sk != null)
                 {
-                    return sk.SubKeyCount;
+                    using (sk) return sk.SubKeyCount;
                 }
                 else
                 {
@@ -187,7 +191,7 @@ namespace Utility
                 RegistryKey sk = rk.OpenSubKey(subKey);
                 if (sk != null)
                 {
-                    return sk.ValueCount;
+                    using (sk) return sk.ValueCount;
                 }
                 else
                 {

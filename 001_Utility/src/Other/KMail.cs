@@ -35,9 +35,11 @@ namespace Utility.Other
                     Message.Body = body;
                     Message.BodyEncoding = Encoding.Default;
                     Message.IsBodyHtml = isHtml;
-                    SmtpClient client = new SmtpClient(Smtp);
-                    client.Credentials = new NetworkCredential(User, Pass);
-                    client.Send(Message);
+                    using (SmtpClient client = new SmtpClient(Smtp))
+                    {
+                        client.Credentials = new NetworkCredential(User, Pass);
+                        client.Send(Message);
+                    }
                 };
                 return true;
             }
@@ -59,9 +61,11 @@ namespace Utility.Other
                     Message.Body = body;
                     Message.BodyEncoding = Encoding.Default;
                     Message.IsBodyHtml = isHtml;
-                    SmtpClient client = new SmtpClient(smtp);
-                    client.Credentials = new NetworkCredential(user, pass);
-                    client.Send(Message);
+                    using (SmtpClient client = new SmtpClient(smtp))
+                    {
+                        client.Credentials = new NetworkCredential(user, pass);
+                        client.Send(Message);
+                    }
                 };
                 return true;
             }

@@ -69,6 +69,7 @@ namespace Utility.Other
                 Image bimage = System.Drawing.Image.FromFile(oFile);
                 Image image = System.Drawing.Image.FromStream(fle);
                 image.Save(ToFile + "1", ImageFormat.Jpeg);
+                image.Dispose();
                 image = System.Drawing.Image.FromFile(ToFile + "1");
                 fle.Close();
 

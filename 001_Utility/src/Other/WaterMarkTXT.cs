@@ -77,6 +77,7 @@ namespace Utility.Other
                 
             System.Drawing.Image image = System.Drawing.Image.FromStream(fle);
             image.Save(ToFile + "1", ImageFormat.Jpeg);
+            image.Dispose();
             image = System.Drawing.Image.FromFile(ToFile +"1");
 
             Graphics g = Graphics.FromImage(image);
@@ -88,6 +89,7 @@ namespace Utility.Other
             g.DrawString(T, Font, bush, iwidth, iheight);
 
             g.Dispose();
+            bush.Dispose();
 
             //保存图片
             image.Save(ToFile);
