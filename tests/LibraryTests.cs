@@ -95,17 +95,17 @@ namespace FlashV4.Tests
             Assert.Equal(s, E.Des_Decrypt(E.Des_Encrypt(s, "k", "iv"), "k", "iv"));
             Assert.NotEqual(E.Des_Encrypt(s, "k"), E.Des_Encrypt(s, "k", "iv"));
             Assert.NotEqual(s, Failed(() => E.Des_Decrypt(E.Des_Encrypt(s, "k"), "other")));
+            Assert.Equal(s, E.Des_Decrypt(E.Des_Encrypt(s, "游戏密钥", "向量"), "游戏密钥", "向量"));
         }
 
-        // Job 26: digests of "abc" (FIPS 180 / RFC 1321). The library writes each byte with ToString("x"), no zero padding.
+        // Job 26: digests of "abc" (FIPS 180 / RFC 1321); each has bytes below 16 (01, 06, 0a), written with both hex digits.
         [Fact]
         public void Encryption_Digests()
         {
-            Func<string, string> unpadded = hex => Regex.Replace(hex, "..", m => Convert.ToByte(m.Value, 16).ToString("x"));
-            Assert.Equal(unpadded("900150983cd24fb0d6963f7d28e17f72"), E.MD5("abc"));
-            Assert.Equal(unpadded("a9993e364706816aba3e25717850c26c9cd0d89d"), E.SHA1("abc"));
-            Assert.Equal(unpadded("ba7816bf8f01cfea414140de5dae2223b00361a396177a9cb410ff61f20015ad"), E.SHA256("abc"));
-            Assert.Equal(unpadded("ddaf35a193617abacc417349ae20413112e6fa4e89a97ea20a9eeee64b55d39a2192992a274fc1a836ba3c23a3feebbd454d4423643ce80e2a9ac94fa54ca49f"), E.SHA512("abc"));
+            Assert.Equal("900150983cd24fb0d6963f7d28e17f72", E.MD5("abc"));
+            Assert.Equal("a9993e364706816aba3e25717850c26c9cd0d89d", E.SHA1("abc"));
+            Assert.Equal("ba7816bf8f01cfea414140de5dae2223b00361a396177a9cb410ff61f20015ad", E.SHA256("abc"));
+            Assert.Equal("ddaf35a193617abacc417349ae20413112e6fa4e89a97ea20a9eeee64b55d39a2192992a274fc1a836ba3c23a3feebbd454d4423643ce80e2a9ac94fa54ca49f", E.SHA512("abc"));
             // FormsAuthentication puts Mono's web configuration in place of the domain's: run it in a domain of its own.
             using (var d = new Domain(""))
                 Assert.Equal("A9993E364706816ABA3E25717850C26C9CD0D89D 900150983CD24FB0D6963F7D28E17F72", d.Run(() => E.HashPassword("abc", "sha1") + " " + E.HashPassword("abc", "md5")));
@@ -124,6 +124,7 @@ namespace FlashV4.Tests
         }
 
         // Issue 3 and job 27: ErrorSaveType picks the log; each day's file reads back.
+        // Entries logged at once by several requests are all kept.
         [Fact]
         public void ErrorHandler_WritesDailyLog()
         {
@@ -146,6 +147,11 @@ namespace FlashV4.Tests
                 Assert.Contains("Optional_Text_2: opt2", r[0]);
                 Assert.Contains("Error_Description: plain message", r[0]);
                 Assert.Contains("Error_Description: plain message", r[1]);
+                Assert.Equal("100", d.Run(() =>
+                {
+                    LogAtOnce();
+                    return Regex.Matches(File.ReadAllText(Dir + "ErrLog" + DateTime.Now.ToString("yyyyMMdd") + ".txt"), "Error_Description: busy").Count.ToString();
+                }));
             }
             using (var d = new Domain(string.Format(settings, "XML", "false")))
             {
@@ -158,7 +164,22 @@ namespace FlashV4.Tests
                     return string.Join("|", ds.Tables[0].Rows.Cast<DataRow>().Select(row => row["Error_Type"] + "," + row["Error_Description"] + "," + row["Optional_Text_1"]));
                 });
                 Assert.Equal("System.InvalidOperationException,boom,opt1|Error Message,plain message,", r);
+                Assert.Equal("100", d.Run(() =>
+                {
+                    LogAtOnce();
+                    var ds = new DataSet();
+                    ds.ReadXml(Dir + "ErrLog" + DateTime.Now.ToString("yyyyMMdd") + ".xml");
+                    return ds.Tables[0].Select("Error_Description = 'busy'").Length.ToString();
+                }));
             }
+        }
+
+        /// <summary>Requests share one handler: four threads log "busy" 25 times each at once.</summary>
+        private static void LogAtOnce()
+        {
+            var ts = Enumerable.Range(0, 4).Select(i => new Thread(() => { for (int j = 0; j < 25; j++) ErrorHandler.ErrTarget.SaveExceptionToLog("busy"); })).ToArray();
+            foreach (var t in ts) t.Start();
+            foreach (var t in ts) t.Join();
         }
 
         // Job 28: Mono keeps HKCU under the home directory.
@@ -345,6 +366,7 @@ namespace FlashV4.Tests
             Assert.Equal("01-008", CharHelper.ToString("01-", "7", 3));
             Assert.Equal("it`s", Symbol.Comma("it's"));
             Assert.Equal("<script>alert('done');</script>", JsShow.GetShow("done"));
+            Assert.Equal("<script>alert('it\\u0027s done');</script>", JsShow.GetShow("it's done"));
             Assert.Equal("<script> location.href='/'; </script>", JsShow.GetRun("location.href='/';"));
             Assert.Empty(Encode.NoBom_UTF8.GetPreamble());
             foreach (string on in new[] { "true", "false" })
