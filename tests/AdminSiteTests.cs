@@ -193,8 +193,8 @@ namespace FlashV4.Tests
             html = Click(P, html, id, "lbtnMod");
             Assert.Equal(id.ToString(), Field(html, "id"));
             Assert.Equal("益智", Field(html, "name"));
-            html = site.AdminSubmit(P, html, "name", "解谜", "Button2", "保存");
-            Assert.Equal("解谜", site.Sql("data", "select name from category where id=@p0", id));
+            html = site.AdminSubmit(P, html, "name", "解谜", "odx", "", "Button2", "保存");
+            Assert.Equal("解谜|0", site.Sql("data", "select name||'|'||odx from category where id=@p0", id));
             Assert.Contains("<td>解谜</td>", html);
             html = Click(P, html, id, "lbtnDel");
             Assert.Equal(0L, site.Sql("data", "select count(*) from category where id=@p0", id));
@@ -259,6 +259,7 @@ namespace FlashV4.Tests
             string html = site.AdminSubmit(P, Get(P), "username", "boss", "password", "pw9", "Button1", "添加");
             long id = (long)site.Sql("db", "select id from admin where username='boss'");
             Assert.Equal(40, ((string)site.Sql("db", "select password from admin where id=@p0", id)).Length);
+            Assert.Equal("0", site.Sql("db", "select quote(lgtimes) from admin where id=@p0", id));
             Assert.Contains("location.href='Console.html'", site.Login(site.NewClient(), "boss", "pw9", ""));
             html = Click(P, html, id, "lbtnDel");
             Assert.Equal(0L, site.Sql("db", "select count(*) from admin where id=@p0", id));

@@ -25,7 +25,7 @@ namespace FlashV4.Tests
             Exec("create table if not exists Def_Tables (tblname varchar(50), Fieldname varchar(50), fieldType varchar(20), IsIdentity bool default 0, DefValue varchar(50));"
                 + "delete from Def_Tables where tblname='mt_games'; drop table if exists mt_games;"
                 + "create table mt_games (id int auto_increment primary key, name varchar(50), kid int, cls varchar(20), hot tinyint, dtime datetime, des varchar(50) default 'x', note varchar(50) default 'none')");
-            foreach (var f in new[] { "id int 1", "name varchar 0", "kid int 0", "cls varchar 0", "hot int 0", "dtime datetime 0 now()", "des varchar 0 ", "note varchar 0" })
+            foreach (var f in new[] { "id int 1", "name varchar 0", "kid int 0 7", "cls varchar 0", "hot int 0", "dtime datetime 0 now()", "des varchar 0 ", "note varchar 0" })
             {
                 string[] p = f.Split(' ');
                 Exec("insert into Def_Tables values ('mt_games', @p0, @p1, @p2, @p3)", p[0], p[1], p[2], p.Length > 3 ? p[3] : (object)DBNull.Value);
@@ -98,6 +98,8 @@ namespace FlashV4.Tests
             var form = Form(new TextBox { ID = "name", Text = "c" }, new TextBox { ID = "kid", Text = "9", Enabled = false }, Cls("puzzle"), new CheckBox { ID = "hot", Checked = true });
             Assert.True(new DBDOF_MySql(form, typeof(GamePage)).Save("id=2"));
             Assert.Equal("a,1,arcade,0|c,2,puzzle,1", Exec("select group_concat(concat_ws(',', name, kid, cls, hot) order by id separator '|') from mt_games"));
+            Assert.True(new DBDOF_MySql(Form(new TextBox { ID = "kid" }), typeof(GamePage)).Save("id=1"));
+            Assert.Equal(7, Exec("select kid from mt_games where id=1"));
         }
 
         [Fact]
@@ -161,15 +163,15 @@ namespace FlashV4.Tests
             Assert.Equal(2L, Convert.ToInt64(q.SelectScalar("select count(*) from mt_games")));
         }
 
-        // empty TextBoxes: datetime takes DefValue as SQL, a DefValue of '' stores '', no DefValue leaves the column's
-        // default; the identity column is never written
+        // empty TextBoxes: datetime takes DefValue as SQL, other columns their DefValue (kid 7, des ''), no DefValue
+        // leaves the column's default; the identity column is never written
         [Fact]
         public void InsertSkipsIdentityAndUsesDefValues()
         {
             var form = Form(new TextBox { ID = "id", Text = "99" }, new TextBox { ID = "name", Text = "a" }, new TextBox { ID = "dtime" },
-                new TextBox { ID = "des" }, new TextBox { ID = "note" });
+                new TextBox { ID = "kid" }, new TextBox { ID = "des" }, new TextBox { ID = "note" });
             Assert.True(new DBDOF_MySql(form, typeof(GamePage)).Insert());
-            Assert.Equal("1,a,,none,1", Exec("select concat_ws(',', id, name, des, note, dtime > now() - interval 1 minute) from mt_games"));
+            Assert.Equal("1,a,7,,none,1", Exec("select concat_ws(',', id, name, kid, des, note, dtime > now() - interval 1 minute) from mt_games"));
         }
     }
 }

@@ -209,7 +209,7 @@ namespace Utility.FrameW
                                                 updatestr.AppendFormat("`{0}`={1},", fieldName, TblCol.Rows[i]["DefValue"]);
                                                 continue;
                                             }
-                                            updatestr.AppendFormat("`{0}`='{1}',", fieldName, objTemp);
+                                            updatestr.AppendFormat("`{0}`={1},", fieldName, AddParam(parms, TblCol.Rows[i]["DefValue"]));
                                             continue;
                                         }
                                         else
@@ -320,7 +320,7 @@ namespace Utility.FrameW
                                             else
                                             {
                                                 insertfield.AppendFormat("`{0}`,", fieldName);
-                                                fieldvalue.AppendFormat("'{0}',", objTemp);
+                                                fieldvalue.AppendFormat("{0},", AddParam(parms, TblCol.Rows[i]["DefValue"]));
                                                 continue;
                                             }
                                         }

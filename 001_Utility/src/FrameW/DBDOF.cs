@@ -166,7 +166,7 @@ namespace Utility.FrameW
                                     }
                                     else
                                     {
-                                        Sql.AppendFormat("[{0}]={1},", field, AddParam(SqlParams, sValue));
+                                        Sql.AppendFormat("[{0}]={1},", field, AddParam(SqlParams, TblCol.Rows[i]["DefValue"]));
                                     }
                                 }
                                 else
@@ -269,7 +269,7 @@ namespace Utility.FrameW
                                         else
                                         {
                                             ColList.AppendFormat("[{0}],", field);
-                                            ValueList.AppendFormat("{0},", AddParam(SqlParams, sValue));
+                                            ValueList.AppendFormat("{0},", AddParam(SqlParams, TblCol.Rows[i]["DefValue"]));
                                         }
                                     }
                                     continue;

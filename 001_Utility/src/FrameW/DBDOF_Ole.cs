@@ -160,7 +160,8 @@ namespace Utility.FrameW
                                                 }
                                                 else
                                                 {
-                                                    sb.AppendFormat("[{0}]='{1}',", fieldName, tmp);
+                                                    sb.AppendFormat("[{0}]=?,", fieldName);
+                                                    parms.Add(new OleDbParameter(fieldName, Convert.ToString(TblCol.Rows[i]["DefValue"])));
                                                 }
                                             }
                                             continue;
@@ -282,7 +283,8 @@ namespace Utility.FrameW
                                                 else
                                                 {
                                                     sb.AppendFormat("[{0}],", fieldName);
-                                                    sb1.AppendFormat("'{0}',", tmp);
+                                                    sb1.Append("?,");
+                                                    parms.Add(new OleDbParameter(fieldName, Convert.ToString(TblCol.Rows[i]["DefValue"])));
                                                 }
                                             }
                                             continue;

@@ -212,7 +212,7 @@ namespace Utility.FrameW
                                             sb.AppendFormat("[{0}]={1},", colname, TblCol.Rows[i]["DefValue"]);
                                             continue;
                                         }
-                                        sb.AppendFormat("[{0}]={1},", colname, AddParam(parms, val));
+                                        sb.AppendFormat("[{0}]={1},", colname, AddParam(parms, TblCol.Rows[i]["DefValue"]));
                                     }
                                 }
                             }
@@ -280,7 +280,7 @@ namespace Utility.FrameW
                                             else
                                             {
                                                 sbCol.AppendFormat("[{0}],", colname);
-                                                sbVal.AppendFormat("{0},", AddParam(parms, val));
+                                                sbVal.AppendFormat("{0},", AddParam(parms, TblCol.Rows[i]["DefValue"]));
                                             }
                                         }
                                     }
