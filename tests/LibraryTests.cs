@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Data.SQLite;
 using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Imaging;
@@ -121,6 +122,23 @@ namespace FlashV4.Tests
                 using (var d = new Domain("<add key=\"Encrypt\" value=\"" + stored[0] + "\" />",
                     "<connectionStrings><add name=\"SqLite\" connectionString=\"" + stored[1] + "\" /></connectionStrings>"))
                     Assert.Equal(cs, d.Run(() => SQLiteHelper.ConnectionString));
+        }
+
+        // Issue 15: the transaction overload leaves the commit to its caller, so a rollback undoes every statement.
+        [Fact]
+        public void SQLiteHelper_KeepsCallersTransaction()
+        {
+            using (var conn = new SQLiteConnection("data source=:memory:"))
+            {
+                SQLiteHelper.ExecuteNonQuery(conn, CommandType.Text, "create table t (n int)");
+                using (SQLiteTransaction tx = conn.BeginTransaction())
+                {
+                    SQLiteHelper.ExecuteNonQuery(tx, CommandType.Text, "insert into t values (1)");
+                    SQLiteHelper.ExecuteNonQuery(tx, CommandType.Text, "insert into t values (2)");
+                    tx.Rollback();
+                }
+                Assert.Equal(0L, SQLiteHelper.ExecuteScalar(conn, CommandType.Text, "select count(*) from t"));
+            }
         }
 
         // Issue 3 and job 27: ErrorSaveType picks the log; each day's file reads back.

@@ -87,12 +87,6 @@ namespace Utility
             OleDbCommand cmd = new OleDbCommand();
             PrepareCommand(cmd, trans.Connection, trans, cmdType, cmdText, commandParameters);
             int val = cmd.ExecuteNonQuery();
-
-            if (trans != null)
-            {
-                trans.Commit();
-            }
-
             cmd.Parameters.Clear();
             return val;
         }

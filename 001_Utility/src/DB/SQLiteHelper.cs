@@ -66,8 +66,6 @@ namespace Utility.DB
             SQLiteCommand cmd = new SQLiteCommand();
             SQLiteHelper.PrepareCommand(cmd, trans.Connection, trans, cmdType, cmdText, commandParameters);
             int val = cmd.ExecuteNonQuery();
-            if (trans != null)
-                trans.Commit();
             cmd.Parameters.Clear();
             return val;
         }

@@ -53,8 +53,6 @@ namespace Utility.DB
             SqlCommand cmd = new SqlCommand();
             PrepareCommand(cmd, trans.Connection, trans, cmdType, cmdText, commandParameters);
             int val = cmd.ExecuteNonQuery();
-            if (trans != null)
-                trans.Commit();
             cmd.Parameters.Clear();
             return val;
         }
