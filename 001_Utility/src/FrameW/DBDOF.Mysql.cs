@@ -214,7 +214,7 @@ namespace Utility.FrameW
                                         }
                                         else
                                         {
-                                            updatestr.AppendFormat("`{0}`={1},", fieldName, AddParam(parms, objTemp.ToString().Replace('\'', '`')));
+                                            updatestr.AppendFormat("`{0}`={1},", fieldName, AddParam(parms, objTemp.ToString()));
                                             continue;
                                         }
                                     case "RadioButton":
@@ -327,7 +327,7 @@ namespace Utility.FrameW
                                         else
                                         {
                                             insertfield.AppendFormat("`{0}`,", fieldName);
-                                            fieldvalue.AppendFormat("{0},", AddParam(parms, objTemp.ToString().Replace('\'', '`')));
+                                            fieldvalue.AppendFormat("{0},", AddParam(parms, objTemp.ToString()));
                                             continue;
                                         }
                                     case "RadioButton"://单选按钮
