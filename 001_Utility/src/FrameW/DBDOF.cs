@@ -368,7 +368,7 @@ namespace Utility.FrameW
             Object sValue;
             try
             {
-                using (SqlConnection conn = new SqlConnection(SqlHelper.ConnectionString))
+                using (SqlConnection conn = new SqlConnection(ConnectionString))
                 {
                     sValue = SqlHelper.ExecuteScalar(conn, System.Data.CommandType.Text, "select max(" + pkey + ")+1 from " + tblname);
                     if (sValue == null || sValue == DBNull.Value)

@@ -402,7 +402,7 @@ namespace Utility.FrameW
         {
             try
             {
-                using (OleDbConnection conn = new OleDbConnection(OleHelper.ConnectionString))
+                using (OleDbConnection conn = new OleDbConnection(ConnectionString))
                 {
                     object result = OleHelper.ExecuteScalar(conn, CommandType.Text, "select max(" + pkey + ")+1 from " + tblname);
                     if (result == null || result == DBNull.Value)
