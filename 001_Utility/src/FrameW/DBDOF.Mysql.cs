@@ -209,12 +209,12 @@ namespace Utility.FrameW
                                                 updatestr.AppendFormat("`{0}`={1},", fieldName, TblCol.Rows[i]["DefValue"]);
                                                 continue;
                                             }
-                                            updatestr.AppendFormat("`{0}`='{1}',", fieldName, objTemp);
+                                            updatestr.AppendFormat("`{0}`={1},", fieldName, AddParam(parms, TblCol.Rows[i]["DefValue"]));
                                             continue;
                                         }
                                         else
                                         {
-                                            updatestr.AppendFormat("`{0}`={1},", fieldName, AddParam(parms, objTemp.ToString().Replace('\'', '`')));
+                                            updatestr.AppendFormat("`{0}`={1},", fieldName, AddParam(parms, objTemp.ToString()));
                                             continue;
                                         }
                                     case "RadioButton":
@@ -320,14 +320,14 @@ namespace Utility.FrameW
                                             else
                                             {
                                                 insertfield.AppendFormat("`{0}`,", fieldName);
-                                                fieldvalue.AppendFormat("'{0}',", objTemp);
+                                                fieldvalue.AppendFormat("{0},", AddParam(parms, TblCol.Rows[i]["DefValue"]));
                                                 continue;
                                             }
                                         }
                                         else
                                         {
                                             insertfield.AppendFormat("`{0}`,", fieldName);
-                                            fieldvalue.AppendFormat("{0},", AddParam(parms, objTemp.ToString().Replace('\'', '`')));
+                                            fieldvalue.AppendFormat("{0},", AddParam(parms, objTemp.ToString()));
                                             continue;
                                         }
                                     case "RadioButton"://单选按钮

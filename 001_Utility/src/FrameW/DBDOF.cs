@@ -166,7 +166,7 @@ namespace Utility.FrameW
                                     }
                                     else
                                     {
-                                        Sql.AppendFormat("[{0}]={1},", field, AddParam(SqlParams, sValue));
+                                        Sql.AppendFormat("[{0}]={1},", field, AddParam(SqlParams, TblCol.Rows[i]["DefValue"]));
                                     }
                                 }
                                 else
@@ -269,7 +269,7 @@ namespace Utility.FrameW
                                         else
                                         {
                                             ColList.AppendFormat("[{0}],", field);
-                                            ValueList.AppendFormat("{0},", AddParam(SqlParams, sValue));
+                                            ValueList.AppendFormat("{0},", AddParam(SqlParams, TblCol.Rows[i]["DefValue"]));
                                         }
                                     }
                                     continue;
@@ -368,7 +368,7 @@ namespace Utility.FrameW
             Object sValue;
             try
             {
-                using (SqlConnection conn = new SqlConnection(SqlHelper.ConnectionString))
+                using (SqlConnection conn = new SqlConnection(ConnectionString))
                 {
                     sValue = SqlHelper.ExecuteScalar(conn, System.Data.CommandType.Text, "select max(" + pkey + ")+1 from " + tblname);
                     if (sValue == null || sValue == DBNull.Value)
