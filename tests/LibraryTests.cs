@@ -78,7 +78,6 @@ namespace FlashV4.Tests
             try { return f(); } catch (CryptographicException) { return null; }
         }
 
-        // Issue 3 and job 26.
         [Fact]
         public void Encryption_RoundTrips()
         {
@@ -99,7 +98,7 @@ namespace FlashV4.Tests
             Assert.Equal(s, E.Des_Decrypt(E.Des_Encrypt(s, "游戏密钥", "向量"), "游戏密钥", "向量"));
         }
 
-        // Job 26: digests of "abc" (FIPS 180 / RFC 1321); each has bytes below 16 (01, 06, 0a), written with both hex digits.
+        // Digests of "abc" (FIPS 180 / RFC 1321); each has bytes below 16 (01, 06, 0a), written with both hex digits.
         [Fact]
         public void Encryption_Digests()
         {
@@ -112,7 +111,7 @@ namespace FlashV4.Tests
                 Assert.Equal("A9993E364706816ABA3E25717850C26C9CD0D89D 900150983CD24FB0D6963F7D28E17F72", d.Run(() => E.HashPassword("abc", "sha1") + " " + E.HashPassword("abc", "md5")));
         }
 
-        // Job 26: the SqLite connection string stored encrypted, decoded per the Encrypt setting.
+        // The SqLite connection string stored encrypted, decoded per the Encrypt setting.
         [Fact]
         public void SQLiteHelper_DecodesConnectionString()
         {
@@ -124,7 +123,7 @@ namespace FlashV4.Tests
                     Assert.Equal(cs, d.Run(() => SQLiteHelper.ConnectionString));
         }
 
-        // Issue 15: the transaction overload leaves the commit to its caller, so a rollback undoes every statement.
+        // The transaction overload leaves the commit to its caller, so a rollback undoes every statement.
         [Fact]
         public void SQLiteHelper_KeepsCallersTransaction()
         {
@@ -141,7 +140,7 @@ namespace FlashV4.Tests
             }
         }
 
-        // Issue 3 and job 27: ErrorSaveType picks the log; each day's file reads back.
+        // ErrorSaveType picks the log; each day's file reads back.
         // Entries logged at once by several requests are all kept.
         [Fact]
         public void ErrorHandler_WritesDailyLog()
@@ -200,7 +199,7 @@ namespace FlashV4.Tests
             foreach (var t in ts) t.Join();
         }
 
-        // Job 28: Mono keeps HKCU under the home directory.
+        // Mono keeps HKCU under the home directory.
         [Fact]
         public void RegistryHandler_WritesReadsDeletes()
         {
@@ -215,7 +214,7 @@ namespace FlashV4.Tests
                 }));
         }
 
-        // Job 29: an SMTP server of Debian's python3-aiosmtpd on 127.0.0.1 prints what arrives. The smtp setting is a host
+        // An SMTP server of Debian's python3-aiosmtpd on 127.0.0.1 prints what arrives. The smtp setting is a host
         // (new SmtpClient(host)); the port comes from the config's system.net mailSettings, as for any SmtpClient.
         [Fact]
         public void KMail_SendsThroughSmtp()
@@ -265,7 +264,7 @@ namespace FlashV4.Tests
             try { using (new TcpClient("127.0.0.1", port)) return true; } catch (SocketException) { return false; }
         }
 
-        // Job 30: libgdiplus draws the marks.
+        // libgdiplus draws the marks.
         [Fact]
         public void WaterMarks_DrawOnJpeg()
         {
@@ -310,7 +309,7 @@ namespace FlashV4.Tests
             }
         }
 
-        // Job 31: a template of the test's own, read in an ASP.NET application (ApplicationHost) inside an HttpContext the test sets up.
+        // A template of the test's own, read in an ASP.NET application (ApplicationHost) inside an HttpContext the test sets up.
         [Fact]
         public void LangTemplet_ReadsTemplate()
         {
@@ -349,7 +348,7 @@ namespace FlashV4.Tests
             }
         }
 
-        // Issue 3: what Login, S/Index, replaya and the DBDOF binders pass their input through.
+        // What Login, S/Index, replaya and the DBDOF binders pass their input through.
         [Fact]
         public void ClearHtml_And_UbbDecode()
         {
@@ -365,7 +364,6 @@ namespace FlashV4.Tests
             Assert.Equal("", Ubb.Decode(null));
         }
 
-        // Job 32.
         [Fact]
         public void SmallHelpers()
         {

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace FlashV4.Tests
 {
-    /// <summary>The public pages (jobs 1-10) and the licence rules over HTTP, with the shipped empty site key.</summary>
+    /// <summary>The public pages and the licence rules over HTTP, with the shipped empty site key.</summary>
     public class PublicSiteTests : IClassFixture<PublicSiteTests.Fixture>
     {
         /// <summary>
