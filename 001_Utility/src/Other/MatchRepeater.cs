@@ -31,8 +31,8 @@ namespace Utility.Other
                     rpRoot = GetRepeater(page, m.Groups[0].Value, out RP);
                     dt = SqlHelper.ExecuteDataTable(conn, CommandType.Text, dic[m.Groups[1].Value]);
                     //拼接数据      
-                    string rId = GetRepeaterComplete(rpRoot, dt);
-                    page = page.Replace(RP, rId);
+                    string newRp = GetRepeaterComplete(rpRoot, dt);
+                    page = page.Replace(RP, newRp);
                 }
                 page = Regex.Replace(page, "<%@.*%>", "");
                 page = page.Replace(" runat=\"server\"", "").Trim();
@@ -78,8 +78,8 @@ namespace Utility.Other
                     {
                         string pstr = GetRepeater(sonspe, m1.Groups[0].Value, out sonRP);
                         dt2 = SqlHelper.ExecuteDataTable(conn, CommandType.Text, dic1[m1.Groups[1].Value].Replace("$id", row["categoryid"].ToString()));
-                        string rId = GetSpceialRepeaterComplete(pstr, dt2);
-                        sonspe = sonspe.Replace(sonRP, rId);
+                        string newRp = GetSpceialRepeaterComplete(pstr, dt2);
+                        sonspe = sonspe.Replace(sonRP, newRp);
                     }
                     //替换主repeater中非repeater项
                     MatchCollection mc = Regex.Matches(sonspe, "<%# ?Eval\\(\"(\\w*)\"\\) ?%>", RegexOptions.IgnoreCase);
@@ -128,8 +128,8 @@ namespace Utility.Other
                     {
                         string pstr = GetRepeater(sonspe, m1.Groups[0].Value, out sonRP);
                         dt2 = SqlHelper.ExecuteDataTable(conn, CommandType.Text, dic1[m1.Groups[1].Value].Replace("$id", row[idName].ToString()));
-                        string rId = GetSpceialRepeaterComplete(pstr, dt2);
-                        sonspe = sonspe.Replace(sonRP, rId);
+                        string newRp = GetSpceialRepeaterComplete(pstr, dt2);
+                        sonspe = sonspe.Replace(sonRP, newRp);
                     }
                     //替换主repeater中非repeater项
                     MatchCollection mc = Regex.Matches(sonspe, "<%# ?Eval\\(\"(\\w*)\"\\) ?%>", RegexOptions.IgnoreCase);
@@ -167,10 +167,10 @@ namespace Utility.Other
             int end = page.IndexOf(e,start);
             if (end>start)
             {
-                string str = page.Substring(start + s.Length, end - start - s.Length);
+                string inner = page.Substring(start + s.Length, end - start - s.Length);
                 //实际的RP
                 outRP = page.Substring(start, end - start + e.Length);
-                return str.Trim();
+                return inner.Trim();
             }
             else
             {
@@ -181,26 +181,26 @@ namespace Utility.Other
         }
         private static string GetSpceialRepeaterComplete(string rp, DataTable dt)
         {
-            string str = "";
-            string str1;
+            string html = "";
+            string itemHtml;
             try
             {
                 foreach (DataRow row in dt.Rows)
                 {
-                    str1 = rp;
+                    itemHtml = rp;
                     MatchCollection mc = Regex.Matches(rp, "<%# ?Eval\\(\"(\\w*)\"\\) ?%>", RegexOptions.IgnoreCase);
                     foreach (Match m in mc)
                     {
-                        str1 = str1.Replace(m.Groups[0].Value, row[m.Groups[1].Value].ToString());
+                        itemHtml = itemHtml.Replace(m.Groups[0].Value, row[m.Groups[1].Value].ToString());
 
                     }
-                    str += str1;
+                    html += itemHtml;
                 }
-                return str;
+                return html;
             }
             catch(Exception ex)
             {
-                ErrorHandler.ErrTarget.SaveExceptionToLog(ex, str, rp);
+                ErrorHandler.ErrTarget.SaveExceptionToLog(ex, html, rp);
                 return "";
             }
         } 
@@ -227,26 +227,26 @@ namespace Utility.Other
         //拼接出来的html文本
         private static string GetRepeaterComplete(string rp,DataTable dt)
         {
-            string str="";
-            string str1;
+            string html="";
+            string itemHtml;
             try
             {
                 foreach (DataRow row in dt.Rows)
                 {
-                    str1 = rp;
+                    itemHtml = rp;
                     MatchCollection mc = Regex.Matches(rp, "<%# ?Eval\\(\"(\\w*)\"\\) ?%>", RegexOptions.IgnoreCase);
                     foreach (Match m in mc)
                     {
-                        str1 = str1.Replace(m.Groups[0].Value, row[m.Groups[1].Value].ToString());
+                        itemHtml = itemHtml.Replace(m.Groups[0].Value, row[m.Groups[1].Value].ToString());
 
                     }
-                    str += str1;
+                    html += itemHtml;
                 }
-                return str;
+                return html;
             }
             catch (Exception ex)
             {
-                ErrorHandler.ErrTarget.SaveExceptionToLog(ex, str, rp);
+                ErrorHandler.ErrTarget.SaveExceptionToLog(ex, html, rp);
                 return "";
             }
         } 
