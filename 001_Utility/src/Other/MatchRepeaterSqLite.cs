@@ -23,17 +23,17 @@ namespace Utility.Other
         public static string GetMatchPage(System.Data.SQLite.SQLiteConnection conn, string page, Dictionary<string, string> dic)
         {
             DataTable dt = null;
-            string s = "";
+            string rpText = "";
             string rp = "";
             try
             {
                 MatchCollection matchrp = Regex.Matches(page, "<asp:Repeater ID=\"(\\w*)\"(.*)>", RegexOptions.IgnoreCase);
                 foreach (Match m in matchrp)
                 {
-                    rp = GetRepeater(page, m.Groups[0].Value, out s);
+                    rp = GetRepeater(page, m.Groups[0].Value, out rpText);
                     dt = SQLiteHelper.ExecuteDataTable(conn, CommandType.Text, dic[m.Groups[1].Value]);
                     string newRp = GetRepeaterComplete(rp, dt);
-                    page = page.Replace(s, newRp);
+                    page = page.Replace(rpText, newRp);
                 }
                 page = Regex.Replace(page, "<%@.*%>", "");
                 page = page.Replace(" runat=\"server\"", "").Trim();
@@ -43,7 +43,7 @@ namespace Utility.Other
             }
             catch (System.Exception e)
             {
-                ErrTarget.SaveExceptionToLog(e, rp, s);
+                ErrTarget.SaveExceptionToLog(e, rp, rpText);
                 return "";
             }
         }
@@ -59,7 +59,7 @@ namespace Utility.Other
         /// <returns></returns>
         public static string GetSpecialPage(System.Data.SQLite.SQLiteConnection conn, string page, string psql, Dictionary<string, string> dic1, string startStr, string endStr)
         {
-            StringBuilder str = new System.Text.StringBuilder(); //存储总连接
+            StringBuilder html = new StringBuilder(); //存储总连接
             DataTable dt = null;
             DataTable dt_tmp = null;
             dt = SQLiteHelper.ExecuteDataTable(conn, CommandType.Text, psql);
@@ -86,10 +86,9 @@ namespace Utility.Other
                     md = Regex.Replace(md, FLAG_END_Repeater, "");
                     md = Regex.Replace(md, "<asp:HiddenField.*/>", "").Trim();
 
-                    str.Append(md);
+                    html.Append(md);
                 }
-                string ret = page.Replace(outRP, str.ToString());
-                return ret;
+                return page.Replace(outRP, html.ToString());
             }
             catch (System.Exception e)
             {
@@ -100,7 +99,7 @@ namespace Utility.Other
 
         public static string GetSpecialPage(System.Data.SQLite.SQLiteConnection conn, string page, string psql, Dictionary<string, string> dic1, string startStr, string endStr, string idName)
         {
-            StringBuilder str = new System.Text.StringBuilder(); //存储总连接
+            StringBuilder html = new StringBuilder(); //存储总连接
             DataTable dt = null;
             DataTable dt_tmp = null;
             dt = SQLiteHelper.ExecuteDataTable(conn, CommandType.Text, psql);
@@ -127,10 +126,9 @@ namespace Utility.Other
                     md = Regex.Replace(md, FLAG_END_Repeater, "");
                     md = Regex.Replace(md, "<asp:HiddenField.*/>", "").Trim();
 
-                    str.Append(md);
+                    html.Append(md);
                 }
-                string ret = page.Replace(outRP, str.ToString());
-                return ret;
+                return page.Replace(outRP, html.ToString());
             }
             catch (System.Exception e)
             {
