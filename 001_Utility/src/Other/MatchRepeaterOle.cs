@@ -31,7 +31,7 @@ namespace Utility.Other
                 foreach (Match m in rplist)//遍历匹配的repeater
                 {
                     rp = GetRepeater(page, m.Groups[0].Value, out rptext);//匹配的完整repeater内容和开始标签repeater
-                    dt = OleHelper.ExecuteDataTable(conn, CommandType.Text, dic[m.Groups[1].Value], new OleDbParameter[]{});
+                    dt = OleHelper.ExecuteDataTable(conn, CommandType.Text, dic[m.Groups[1].Value]);
                     rpsource = GetRepeaterComplete(rp, dt);//获取替换后的内容
                     page = page.Replace(rptext, rpsource);
                 }
@@ -70,7 +70,7 @@ namespace Utility.Other
         {
             StringBuilder sb = new StringBuilder();
             DataTable dtTop = null, dtTotal = null;
-            dtTop = OleHelper.ExecuteDataTable(conn, CommandType.Text, psql, new OleDbParameter[] { });
+            dtTop = OleHelper.ExecuteDataTable(conn, CommandType.Text, psql);
             try
             {
                 string pagetotal = GetSpceialPage(page, startStr, endStr, out string rptoal);
@@ -81,7 +81,7 @@ namespace Utility.Other
                     foreach (Match matchotal in dictotal)//遍历匹配的repeater
                     {
                         string rpotal = GetRepeater(templetotal, matchotal.Groups[0].Value, out string rptextotal);//匹配的完整repeater内容和开始标签repeater
-                        dtTotal = OleHelper.ExecuteDataTable(conn, CommandType.Text, dic1[matchotal.Groups[1].Value].Replace("$id", dr["categoryid"].ToString()), new OleDbParameter[] { });
+                        dtTotal = OleHelper.ExecuteDataTable(conn, CommandType.Text, dic1[matchotal.Groups[1].Value].Replace("$id", dr["categoryid"].ToString()));
                         string rpsource = GetSpceialRepeaterComplete(rpotal, dtTotal);//获取替换后的内容
                         templetotal = templetotal.Replace(rptextotal, rpsource);
                     }
@@ -119,7 +119,7 @@ namespace Utility.Other
         {
             StringBuilder sb = new StringBuilder();
             DataTable dtTop = null, dtTotal = null;
-            dtTop = OleHelper.ExecuteDataTable(conn, CommandType.Text, psql, new OleDbParameter[] { });
+            dtTop = OleHelper.ExecuteDataTable(conn, CommandType.Text, psql);
             try
             {
                 string pagetotal = GetSpceialPage(page, startStr, endStr, out string rptoal);
@@ -130,7 +130,7 @@ namespace Utility.Other
                     foreach (Match matchotal in dictotal)//遍历匹配的repeater
                     {
                         string rpotal = GetRepeater(templetotal, matchotal.Groups[0].Value, out string rptextotal);//匹配的完整repeater内容和开始标签repeater
-                        dtTotal = OleHelper.ExecuteDataTable(conn, CommandType.Text, dic1[matchotal.Groups[1].Value].Replace("$id", dr[idName].ToString()), new OleDbParameter[] { });
+                        dtTotal = OleHelper.ExecuteDataTable(conn, CommandType.Text, dic1[matchotal.Groups[1].Value].Replace("$id", dr[idName].ToString()));
                         string rpsource = GetSpceialRepeaterComplete(rpotal, dtTotal);//获取替换后的内容
                         templetotal = templetotal.Replace(rptextotal, rpsource);
                     }
