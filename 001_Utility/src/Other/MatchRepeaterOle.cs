@@ -163,13 +163,13 @@ namespace Utility.Other
         /// <returns>开始标签和结束标签之间的字符串内容</returns>
         private static string GetSpceialPage(string page, string s, string e,out string outRP)
         {
-            int t = page.IndexOf(s);
-            int end = page.IndexOf(e, t);
+            int start = page.IndexOf(s);
+            int end = page.IndexOf(e, start);
 
-            if (end > t)
+            if (end > start)
             {
-                string tmp = page.Substring(t + s.Length,  end - t - s.Length);
-                outRP = page.Substring(t,end - t +e.Length);
+                string tmp = page.Substring(start + s.Length,  end - start - s.Length);
+                outRP = page.Substring(start,end - start +e.Length);
                 return tmp.Trim();
                 
             }
