@@ -34,11 +34,11 @@ namespace Utility.FrameW
             this.tagPage = page;
             this.uType = pageType;
 
-            TableAttribute tabel = (TableAttribute)Attribute.GetCustomAttribute(uType, typeof(TableAttribute));
+            TableAttribute tblAttr = (TableAttribute)Attribute.GetCustomAttribute(uType, typeof(TableAttribute));
 
-            if (tabel != null)
+            if (tblAttr != null)
             {
-                this.TableName = tabel.TableName;
+                this.TableName = tblAttr.TableName;
             }
         }
 
@@ -88,7 +88,7 @@ namespace Utility.FrameW
         public int QueryByPage(object ctrl, int psize, int pindex, ref int pcount)
         {
         
-            string @where = "";
+            string where = "";
             string orderby = "";
             try
             {
@@ -105,27 +105,27 @@ namespace Utility.FrameW
                         pcount = 0;
                     }
 
-                    @where = GetWhere();
+                    where = GetWhere();
                     orderby = GetOrder();
 
-                    SqlParameter[] pramer = new SqlParameter[7];
+                    SqlParameter[] prams = new SqlParameter[7];
 
-                    pramer[0] = new SqlParameter("@tbname", SqlDbType.NVarChar, 50, System.Data.ParameterDirection.Input, true, 0, 0, "@tbname", DataRowVersion.Default, TableName);
-                    pramer[1] = new SqlParameter("@where", SqlDbType.NVarChar, 500, System.Data.ParameterDirection.Input, false, 0, 0, "@where", DataRowVersion.Default, @where);
-                    pramer[2] = new SqlParameter("@porder", SqlDbType.NVarChar, 500, System.Data.ParameterDirection.Input, false, 0, 0, "@porder", DataRowVersion.Default, orderby);
-                    pramer[3] = new SqlParameter("@psize", SqlDbType.Int, 4, System.Data.ParameterDirection.Input, false, 0, 0, "@psize", DataRowVersion.Default, psize);
-                    pramer[4] = new SqlParameter("@pindex", SqlDbType.Int, 4, System.Data.ParameterDirection.Input, false, 0, 0, "@pindex", DataRowVersion.Default, pindex);
-                    pramer[5] = new SqlParameter("@pCount", SqlDbType.Int, 4, System.Data.ParameterDirection.InputOutput, true, 0, 0, "@pCount", DataRowVersion.Default, pcount);
-                    pramer[6] = new SqlParameter("@retVal", SqlDbType.Int, 4, System.Data.ParameterDirection.ReturnValue, false, 0, 0, "@retVal", DataRowVersion.Default, 0);
+                    prams[0] = new SqlParameter("@tbname", SqlDbType.NVarChar, 50, System.Data.ParameterDirection.Input, true, 0, 0, "@tbname", DataRowVersion.Default, TableName);
+                    prams[1] = new SqlParameter("@where", SqlDbType.NVarChar, 500, System.Data.ParameterDirection.Input, false, 0, 0, "@where", DataRowVersion.Default, where);
+                    prams[2] = new SqlParameter("@porder", SqlDbType.NVarChar, 500, System.Data.ParameterDirection.Input, false, 0, 0, "@porder", DataRowVersion.Default, orderby);
+                    prams[3] = new SqlParameter("@psize", SqlDbType.Int, 4, System.Data.ParameterDirection.Input, false, 0, 0, "@psize", DataRowVersion.Default, psize);
+                    prams[4] = new SqlParameter("@pindex", SqlDbType.Int, 4, System.Data.ParameterDirection.Input, false, 0, 0, "@pindex", DataRowVersion.Default, pindex);
+                    prams[5] = new SqlParameter("@pCount", SqlDbType.Int, 4, System.Data.ParameterDirection.InputOutput, true, 0, 0, "@pCount", DataRowVersion.Default, pcount);
+                    prams[6] = new SqlParameter("@retVal", SqlDbType.Int, 4, System.Data.ParameterDirection.ReturnValue, false, 0, 0, "@retVal", DataRowVersion.Default, 0);
 
-                    DataSet ds = SqlHelper.ExecuteDataSet(myConn, CommandType.StoredProcedure, "Tbs_paging", pramer);
-                    if (pramer[6].Value.Equals(1) && ds.Tables.Count > 0)
+                    DataSet ds = SqlHelper.ExecuteDataSet(myConn, CommandType.StoredProcedure, "Tbs_paging", prams);
+                    if (prams[6].Value.Equals(1) && ds.Tables.Count > 0)
                     {
 
 
                         if (pindex == 1)
                         {
-                            pcount = Convert.ToInt32(pramer[5].Value);
+                            pcount = Convert.ToInt32(prams[5].Value);
                         }
 
                         ctrl.GetType().GetProperty("DataSource").SetValue(ctrl, ds.Tables[0].DefaultView, null);
@@ -169,23 +169,23 @@ namespace Utility.FrameW
                         pcount = 0;
                     }
 
-                    SqlParameter[] pramer = new SqlParameter[7];
+                    SqlParameter[] prams = new SqlParameter[7];
 
-                    pramer[0] = new SqlParameter("@tbname", SqlDbType.NVarChar, 50, System.Data.ParameterDirection.Input, true, 0, 0, "@tbname", DataRowVersion.Default, TableName);
-                    pramer[1] = new SqlParameter("@where", SqlDbType.NVarChar, 500, System.Data.ParameterDirection.Input, false, 0, 0, "@where", DataRowVersion.Default, where);
-                    pramer[2] = new SqlParameter("@porder", SqlDbType.NVarChar, 500, System.Data.ParameterDirection.Input, false, 0, 0, "@porder", DataRowVersion.Default, orderby);
-                    pramer[3] = new SqlParameter("@psize", SqlDbType.Int, 4, System.Data.ParameterDirection.Input, false, 0, 0, "@psize", DataRowVersion.Default, psize);
-                    pramer[4] = new SqlParameter("@pindex", SqlDbType.Int, 4, System.Data.ParameterDirection.Input, false, 0, 0, "@pindex", DataRowVersion.Default, pindex);
-                    pramer[5] = new SqlParameter("@pCount", SqlDbType.Int, 4, System.Data.ParameterDirection.InputOutput, true, 0, 0, "@pCount", DataRowVersion.Default, pcount);
-                    pramer[6] = new SqlParameter("@retVal", SqlDbType.Int, 4, System.Data.ParameterDirection.ReturnValue, false, 0, 0, "@retVal", DataRowVersion.Default, 0);
+                    prams[0] = new SqlParameter("@tbname", SqlDbType.NVarChar, 50, System.Data.ParameterDirection.Input, true, 0, 0, "@tbname", DataRowVersion.Default, TableName);
+                    prams[1] = new SqlParameter("@where", SqlDbType.NVarChar, 500, System.Data.ParameterDirection.Input, false, 0, 0, "@where", DataRowVersion.Default, where);
+                    prams[2] = new SqlParameter("@porder", SqlDbType.NVarChar, 500, System.Data.ParameterDirection.Input, false, 0, 0, "@porder", DataRowVersion.Default, orderby);
+                    prams[3] = new SqlParameter("@psize", SqlDbType.Int, 4, System.Data.ParameterDirection.Input, false, 0, 0, "@psize", DataRowVersion.Default, psize);
+                    prams[4] = new SqlParameter("@pindex", SqlDbType.Int, 4, System.Data.ParameterDirection.Input, false, 0, 0, "@pindex", DataRowVersion.Default, pindex);
+                    prams[5] = new SqlParameter("@pCount", SqlDbType.Int, 4, System.Data.ParameterDirection.InputOutput, true, 0, 0, "@pCount", DataRowVersion.Default, pcount);
+                    prams[6] = new SqlParameter("@retVal", SqlDbType.Int, 4, System.Data.ParameterDirection.ReturnValue, false, 0, 0, "@retVal", DataRowVersion.Default, 0);
 
-                    DataSet ds = SqlHelper.ExecuteDataSet(myConn, CommandType.StoredProcedure, "Tbs_paging", pramer);
-                    if (pramer[6].Value.Equals(1) && ds.Tables.Count > 0)
+                    DataSet ds = SqlHelper.ExecuteDataSet(myConn, CommandType.StoredProcedure, "Tbs_paging", prams);
+                    if (prams[6].Value.Equals(1) && ds.Tables.Count > 0)
                     {
 
                         if (pindex == 1)
                         {
-                            pcount = Convert.ToInt32(pramer[5].Value);
+                            pcount = Convert.ToInt32(prams[5].Value);
                         }
 
                         ctrl.GetType().GetProperty("DataSource").SetValue(ctrl, ds.Tables[0].DefaultView, null);
@@ -214,14 +214,14 @@ namespace Utility.FrameW
         {
             StringBuilder sb = new StringBuilder();
 
-            string Fieldname;
-            object value1 = null;
+            string fieldname;
+            object value = null;
 
             for (int i = 0; i < TblCol.Rows.Count; i++)
             {
-                Fieldname = TblCol.Rows[i]["Fieldname"].ToString();
+                fieldname = TblCol.Rows[i]["Fieldname"].ToString();
 
-                Control ctrl = tagPage.FindControl(Fieldname);
+                Control ctrl = tagPage.FindControl(fieldname);
 
                 if (ctrl != null)
                 {
@@ -229,9 +229,9 @@ namespace Utility.FrameW
                     {
                         case "TextBox":
                         
-                            value1 = ctrl.GetType().GetProperty("Text").GetValue(ctrl,null);
+                            value = ctrl.GetType().GetProperty("Text").GetValue(ctrl,null);
 
-                            if(value1==null || value1.Equals(""))
+                            if(value==null || value.Equals(""))
                             {
                                 continue;
                             }
@@ -240,16 +240,16 @@ namespace Utility.FrameW
                             {
                                 case "int":
 
-                                    sb.AppendFormat(" [{0}]={1} and", Fieldname, long.Parse(value1.ToString()));
+                                    sb.AppendFormat(" [{0}]={1} and", fieldname, long.Parse(value.ToString()));
                                     break;
                                 case "datetime":
-                                    string end = (tagPage.FindControl(Fieldname + "1") as TextBox)?.Text; //结束日期为空则不设上限
-                                    sb.AppendFormat(" {0} between '{1:yyyy/MM/dd 00:00:00}' and '{2:yyyy/MM/dd} 23:59:59' and", Fieldname, value1.ToString().Replace("'", "''"), string.IsNullOrEmpty(end) ? "9999-12-31" : end.Replace("'", "''"));
+                                    string end = (tagPage.FindControl(fieldname + "1") as TextBox)?.Text; //结束日期为空则不设上限
+                                    sb.AppendFormat(" {0} between '{1:yyyy/MM/dd 00:00:00}' and '{2:yyyy/MM/dd} 23:59:59' and", fieldname, value.ToString().Replace("'", "''"), string.IsNullOrEmpty(end) ? "9999-12-31" : end.Replace("'", "''"));
                                    
                                     break;
                                 default:
 
-                                    sb.AppendFormat(" [{0}] like '%{1}%' and", Fieldname, value1.ToString().Replace("'", "''"));
+                                    sb.AppendFormat(" [{0}] like '%{1}%' and", fieldname, value.ToString().Replace("'", "''"));
 
                                     break;
                             }
@@ -258,7 +258,7 @@ namespace Utility.FrameW
                             break;
 
                         case "RadioButton":
-                            sb.AppendFormat(" {0}={1} and", Fieldname,
+                            sb.AppendFormat(" {0}={1} and", fieldname,
                                 (ctrl as RadioButton).Checked ? 1 : 0);
 
                             break;
@@ -269,7 +269,7 @@ namespace Utility.FrameW
                                 continue;
                             }
 
-                            sb.AppendFormat(" {0}={1} and", Fieldname,
+                            sb.AppendFormat(" {0}={1} and", fieldname,
                                     (ctrl as CheckBox).Checked ? 1 : 0);
 
                             break;
@@ -278,7 +278,7 @@ namespace Utility.FrameW
 
                             if ((ctrl as DropDownList).SelectedIndex > 0)
                             {
-                                sb.AppendFormat(" {0} like '{1}%' and", Fieldname, (ctrl as DropDownList).SelectedValue.Replace("'", "''"));
+                                sb.AppendFormat(" {0} like '{1}%' and", fieldname, (ctrl as DropDownList).SelectedValue.Replace("'", "''"));
                             }
 
                             break;

@@ -34,11 +34,11 @@ namespace Utility.FrameW
             this.tagPage = page;
             this.uType = pageType;
 
-            TableAttribute tabel = (TableAttribute)Attribute.GetCustomAttribute(uType, typeof(TableAttribute));
+            TableAttribute tblAttr = (TableAttribute)Attribute.GetCustomAttribute(uType, typeof(TableAttribute));
 
-            if (tabel != null)
+            if (tblAttr != null)
             {
-                this.TableName = tabel.TableName;
+                this.TableName = tblAttr.TableName;
             }
         }
 
@@ -86,7 +86,7 @@ namespace Utility.FrameW
         //Ole版翻页查询，条件和排序取自页面
         public int QueryByPage(object ctrl, int psize, int pindex, ref int pcount)
         {
-            string @where = "";
+            string where = "";
             string orderby = "";
 
             try
@@ -103,17 +103,17 @@ namespace Utility.FrameW
                         pcount = 0;
                     }
 
-                    @where = GetWhere();
+                    where = GetWhere();
                     orderby = GetOrder();
 
-                    if (string.IsNullOrEmpty(@where))
+                    if (string.IsNullOrEmpty(where))
                     {
-                        @where = "id>0";
+                        where = "id>0";
                     }
 
                     if (pindex == 1)
                     {
-                        int total = Convert.ToInt32(OleHelper.ExecuteScalar(myConn, CommandType.Text, "select count(id) from " + TableName + " where " + @where, new OleDbParameter[0]));
+                        int total = Convert.ToInt32(OleHelper.ExecuteScalar(myConn, CommandType.Text, "select count(id) from " + TableName + " where " + where, new OleDbParameter[0]));
 
                         pcount = total / psize;
                         if (total % psize > 0)
@@ -122,8 +122,8 @@ namespace Utility.FrameW
                         }
                     }
 
-                    string pageSql = "select top " + psize + " * from " + TableName + " where " + @where + (pindex > 1 ? " and id not in (select top " + ((pindex - 1) * psize)
-                                     + " id from " + TableName + " where " + @where + " " + orderby + ")" : "") + " " + orderby;
+                    string pageSql = "select top " + psize + " * from " + TableName + " where " + where + (pindex > 1 ? " and id not in (select top " + ((pindex - 1) * psize)
+                                     + " id from " + TableName + " where " + where + " " + orderby + ")" : "") + " " + orderby;
 
                     DataSet ds = OleHelper.ExecuteDataSet(myConn, CommandType.Text, pageSql, new OleDbParameter[0]);
 
@@ -216,14 +216,14 @@ namespace Utility.FrameW
         {
             StringBuilder sb = new StringBuilder();
 
-            string Fieldname;
-            object value1 = null;
+            string fieldname;
+            object value = null;
 
             for (int i = 0; i < TblCol.Rows.Count; i++)
             {
-                Fieldname = TblCol.Rows[i]["Fieldname"].ToString();
+                fieldname = TblCol.Rows[i]["Fieldname"].ToString();
 
-                Control ctrl = tagPage.FindControl(Fieldname);
+                Control ctrl = tagPage.FindControl(fieldname);
 
                 if (ctrl != null)
                 {
@@ -231,9 +231,9 @@ namespace Utility.FrameW
                     {
                         case "TextBox":
                         
-                            value1 = ctrl.GetType().GetProperty("Text").GetValue(ctrl,null);
+                            value = ctrl.GetType().GetProperty("Text").GetValue(ctrl,null);
 
-                            if(value1==null || value1.Equals(""))
+                            if(value==null || value.Equals(""))
                             {
                                 continue;
                             }
@@ -242,16 +242,16 @@ namespace Utility.FrameW
                             {
                                 case "int":
 
-                                    sb.AppendFormat(" [{0}]={1} and", Fieldname, long.Parse(value1.ToString()));
+                                    sb.AppendFormat(" [{0}]={1} and", fieldname, long.Parse(value.ToString()));
                                     break;
                                 case "datetime":
-                                    string end = (tagPage.FindControl(Fieldname + "1") as TextBox)?.Text; //结束日期为空则不设上限
-                                    sb.AppendFormat(" {0} between '{1:yyyy/MM/dd 00:00:00}' and '{2:yyyy/MM/dd} 23:59:59' and", Fieldname, value1.ToString().Replace("'", "''"), string.IsNullOrEmpty(end) ? "9999-12-31" : end.Replace("'", "''"));
+                                    string end = (tagPage.FindControl(fieldname + "1") as TextBox)?.Text; //结束日期为空则不设上限
+                                    sb.AppendFormat(" {0} between '{1:yyyy/MM/dd 00:00:00}' and '{2:yyyy/MM/dd} 23:59:59' and", fieldname, value.ToString().Replace("'", "''"), string.IsNullOrEmpty(end) ? "9999-12-31" : end.Replace("'", "''"));
                                    
                                     break;
                                 default:
 
-                                    sb.AppendFormat(" [{0}] like '%{1}%' and", Fieldname, value1.ToString().Replace("'", "''"));
+                                    sb.AppendFormat(" [{0}] like '%{1}%' and", fieldname, value.ToString().Replace("'", "''"));
 
                                     break;
                             }
@@ -260,7 +260,7 @@ namespace Utility.FrameW
                             break;
 
                         case "RadioButton":
-                            sb.AppendFormat(" {0}={1} and", Fieldname,
+                            sb.AppendFormat(" {0}={1} and", fieldname,
                                 (ctrl as RadioButton).Checked ? 1 : 0);
 
                             break;
@@ -271,7 +271,7 @@ namespace Utility.FrameW
                                 continue;
                             }
 
-                            sb.AppendFormat(" {0}={1} and", Fieldname,
+                            sb.AppendFormat(" {0}={1} and", fieldname,
                                     (ctrl as CheckBox).Checked ? 1 : 0);
 
                             break;
@@ -280,7 +280,7 @@ namespace Utility.FrameW
 
                             if ((ctrl as DropDownList).SelectedIndex > 0)
                             {
-                                sb.AppendFormat(" {0} like '{1}%' and", Fieldname, (ctrl as DropDownList).SelectedValue.Replace("'", "''"));
+                                sb.AppendFormat(" {0} like '{1}%' and", fieldname, (ctrl as DropDownList).SelectedValue.Replace("'", "''"));
                             }
 
                             break;
