@@ -67,7 +67,7 @@ namespace Utility.FrameW
                     string where = GetWhere();
                     string sql = "select * from  " + TableName + (where.Length > 0 ? " where " + where : "");
 
-                    ctrl.GetType().GetProperty("DataSource").SetValue(ctrl, SqlHelper.ExecuteDataView(myConn, CommandType.Text, sql, new SqlParameter[0]), null);
+                    ctrl.GetType().GetProperty("DataSource").SetValue(ctrl, SqlHelper.ExecuteDataView(myConn, CommandType.Text, sql), null);
                     ctrl.GetType().GetMethod("DataBind").Invoke(ctrl, null);
  
                 }
@@ -338,7 +338,7 @@ namespace Utility.FrameW
         {
             using (SqlConnection myConn = new SqlConnection(ConnectionString))
             {
-                return SqlHelper.ExecuteDataTable(myConn, CommandType.Text, query, new SqlParameter[0]);
+                return SqlHelper.ExecuteDataTable(myConn, CommandType.Text, query);
             }
         }
 
@@ -346,7 +346,7 @@ namespace Utility.FrameW
         {
             using (SqlConnection myConn = new SqlConnection(ConnectionString))
             {
-                return SqlHelper.ExecuteScalar(myConn, CommandType.Text, query, new SqlParameter[0]);
+                return SqlHelper.ExecuteScalar(myConn, CommandType.Text, query);
             }
         }
 

@@ -67,7 +67,7 @@ namespace Utility.FrameW
                     string where = GetWhere();
                     string sql = "select * from  " + TableName + (where.Length > 0 ? " where " + where : "");
 
-                    ctrl.GetType().GetProperty("DataSource").SetValue(ctrl, OleHelper.ExecuteDataView(myConn, CommandType.Text, sql, new OleDbParameter[0]), null);
+                    ctrl.GetType().GetProperty("DataSource").SetValue(ctrl, OleHelper.ExecuteDataView(myConn, CommandType.Text, sql), null);
                     ctrl.GetType().GetMethod("DataBind").Invoke(ctrl, null);
                 }
 
@@ -113,7 +113,7 @@ namespace Utility.FrameW
 
                     if (pindex == 1)
                     {
-                        int total = Convert.ToInt32(OleHelper.ExecuteScalar(myConn, CommandType.Text, "select count(id) from " + TableName + " where " + where, new OleDbParameter[0]));
+                        int total = Convert.ToInt32(OleHelper.ExecuteScalar(myConn, CommandType.Text, "select count(id) from " + TableName + " where " + where));
 
                         pcount = total / psize;
                         if (total % psize > 0)
@@ -125,7 +125,7 @@ namespace Utility.FrameW
                     string pageSql = "select top " + psize + " * from " + TableName + " where " + where + (pindex > 1 ? " and id not in (select top " + ((pindex - 1) * psize)
                                      + " id from " + TableName + " where " + where + " " + orderby + ")" : "") + " " + orderby;
 
-                    DataSet ds = OleHelper.ExecuteDataSet(myConn, CommandType.Text, pageSql, new OleDbParameter[0]);
+                    DataSet ds = OleHelper.ExecuteDataSet(myConn, CommandType.Text, pageSql);
 
                     if (ds.Tables.Count > 0)
                     {
@@ -171,7 +171,7 @@ namespace Utility.FrameW
 
                     if (pindex == 1)
                     {
-                        int icount = Convert.ToInt32(OleHelper.ExecuteScalar(myConn, CommandType.Text, "select count(id) from " + TableName + " where " + where, new OleDbParameter[0]));
+                        int icount = Convert.ToInt32(OleHelper.ExecuteScalar(myConn, CommandType.Text, "select count(id) from " + TableName + " where " + where));
 
                         pcount = icount / psize;
                         if (icount % psize > 0)
@@ -184,7 +184,7 @@ namespace Utility.FrameW
                     string wsql = "select top " + psize + " * from " + TableName + " where (" + where + ")" + (pindex > 1 ? " and id not in (select top " + ((pindex - 1) * psize)
                                   + " id from " + TableName + " where " + where + " " + orderby + ")" : "") + " " + orderby;
 
-                    DataSet ds = OleHelper.ExecuteDataSet(myConn, CommandType.Text, wsql, new OleDbParameter[0]);
+                    DataSet ds = OleHelper.ExecuteDataSet(myConn, CommandType.Text, wsql);
 
                     if (ds.Tables.Count > 0)
                     {
@@ -340,7 +340,7 @@ namespace Utility.FrameW
         {
             using (OleDbConnection myConn = new OleDbConnection(ConnectionString))
             {
-                return OleHelper.ExecuteDataTable(myConn, CommandType.Text, query, new OleDbParameter[0]);
+                return OleHelper.ExecuteDataTable(myConn, CommandType.Text, query);
             }
         }
 
@@ -348,7 +348,7 @@ namespace Utility.FrameW
         {
             using (OleDbConnection myConn = new OleDbConnection(ConnectionString))
             {
-                return OleHelper.ExecuteScalar(myConn, CommandType.Text, query, new OleDbParameter[0]);
+                return OleHelper.ExecuteScalar(myConn, CommandType.Text, query);
             }
         }
 
