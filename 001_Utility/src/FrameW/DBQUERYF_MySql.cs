@@ -231,15 +231,15 @@ namespace Utility.FrameW
         private string GetWhere()
         {
             StringBuilder str = new StringBuilder();
-            string filedName;
+            string fieldName;
             System.Web.UI.Control control;
             object value=null;
             WhereParams.Clear();
             //循环检查控件
             for (int fieldI = 0; fieldI < TblCol.Rows.Count; fieldI++)
             {
-                filedName = TblCol.Rows[fieldI]["Fieldname"].ToString();
-                control = tagPage.FindControl(filedName);
+                fieldName = TblCol.Rows[fieldI]["Fieldname"].ToString();
+                control = tagPage.FindControl(fieldName);
                 if (control != null)
                 {
                     switch (control.GetType().Name)
@@ -253,17 +253,17 @@ namespace Utility.FrameW
                             switch (TblCol.Rows[fieldI]["fieldType"].ToString())
                             {
                                 case "int":
-                                    str.AppendFormat(" `{0}`=@w{1} and", filedName, fieldI);
+                                    str.AppendFormat(" `{0}`=@w{1} and", fieldName, fieldI);
                                     WhereParams.Add(new KeyValuePair<string, object>("@w" + fieldI, value));
                                     break;
                                 case "datetime":
-                                    str.AppendFormat(" {0} between @w{1} and @w{1}e and", filedName, fieldI);
+                                    str.AppendFormat(" {0} between @w{1} and @w{1}e and", fieldName, fieldI);
                                     WhereParams.Add(new KeyValuePair<string, object>("@w" + fieldI, value));
-                                    string end = (tagPage.FindControl(filedName + "1") as System.Web.UI.WebControls.TextBox)?.Text; //结束日期为空则不设上限
+                                    string end = (tagPage.FindControl(fieldName + "1") as System.Web.UI.WebControls.TextBox)?.Text; //结束日期为空则不设上限
                                     WhereParams.Add(new KeyValuePair<string, object>("@w" + fieldI + "e", (string.IsNullOrEmpty(end) ? "9999-12-31" : end) + " 23:59:59"));
                                     break;
                                 default:
-                                    str.AppendFormat(" `{0}` like @w{1} and", filedName, fieldI);
+                                    str.AppendFormat(" `{0}` like @w{1} and", fieldName, fieldI);
                                     WhereParams.Add(new KeyValuePair<string, object>("@w" + fieldI, "%" + value + "%"));
                                     break;
                             }
@@ -271,19 +271,19 @@ namespace Utility.FrameW
                             break;
                         case "RadioButton":
                             //RadioButton 由于指定了GROUP名可能有多个
-                            str.AppendFormat(" {0}={1} and", filedName, ((System.Web.UI.WebControls.RadioButton)control).Checked ? 1 : 0);
+                            str.AppendFormat(" {0}={1} and", fieldName, ((System.Web.UI.WebControls.RadioButton)control).Checked ? 1 : 0);
                             break;
                         case "CheckBox":
                             if (((System.Web.UI.WebControls.CheckBox)control).ToolTip == "od")
                             {
                                 continue;
                             }
-                            str.AppendFormat(" {0}={1} and", filedName, ((System.Web.UI.WebControls.CheckBox)control).Checked ? 1 : 0);
+                            str.AppendFormat(" {0}={1} and", fieldName, ((System.Web.UI.WebControls.CheckBox)control).Checked ? 1 : 0);
                             break;
                         case "DropDownList":
                             if (((System.Web.UI.WebControls.DropDownList)control).SelectedIndex > 0)
                             {
-                                str.AppendFormat(" {0} like @w{1} and" , filedName , fieldI);
+                                str.AppendFormat(" {0} like @w{1} and" , fieldName , fieldI);
                                 WhereParams.Add(new KeyValuePair<string, object>("@w" + fieldI, ((System.Web.UI.WebControls.DropDownList)control).SelectedValue + "%"));
                             }
                             break;
@@ -318,13 +318,13 @@ namespace Utility.FrameW
         /// <returns></returns>
         private string GetOrder()
         {
-            System.Web.UI.Control oTemp = tagPage.FindControl("DivOrderBy");
-            if (oTemp == null)
+            System.Web.UI.Control odDiv = tagPage.FindControl("DivOrderBy");
+            if (odDiv == null)
             {
                 return "order by id desc";
             }
             StringBuilder str = new StringBuilder();
-            foreach (System.Web.UI.Control ctrl in oTemp.Controls)
+            foreach (System.Web.UI.Control ctrl in odDiv.Controls)
             {
                 switch (ctrl.GetType().Name)
                 {
