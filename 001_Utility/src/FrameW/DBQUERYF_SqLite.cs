@@ -210,30 +210,30 @@ namespace Utility.FrameW
 
         string GetWhere()
         {
-            string pname;
+            string fieldname;
 
-            Control ac;
+            Control ctrl;
 
-            StringBuilder wheress = new StringBuilder();
+            StringBuilder sb = new StringBuilder();
 
-            object wv = null;
+            object value = null;
 
             whereParams.Clear();
 
             for (int i = 0; i < this.TblCol.Rows.Count; i++)
             {
-                pname = this.TblCol.Rows[i]["Fieldname"].ToString();
+                fieldname = this.TblCol.Rows[i]["Fieldname"].ToString();
 
-                ac = this.tagPage.FindControl(pname);
+                ctrl = this.tagPage.FindControl(fieldname);
 
-                if (ac != null)
+                if (ctrl != null)
                 {
-                    switch (ac.GetType().Name)
+                    switch (ctrl.GetType().Name)
                     {
                         case "TextBox":
-                            wv = ac.GetType().GetProperty("Text").GetValue(ac, null);
+                            value = ctrl.GetType().GetProperty("Text").GetValue(ctrl, null);
 
-                            if (wv == null || wv.Equals(""))
+                            if (value == null || value.Equals(""))
                             {
                                 break;
                             }
@@ -241,35 +241,35 @@ namespace Utility.FrameW
                             switch (this.TblCol.Rows[i]["fieldType"].ToString())
                             {
                                 case "int":
-                                    wheress.AppendFormat(" [{0}]={1} and", pname, AddParam(wv)); //[]保留关键字
+                                    sb.AppendFormat(" [{0}]={1} and", fieldname, AddParam(value)); //[]保留关键字
                                     break;
                                 case "datetime":
-                                    string end = (this.tagPage.FindControl(pname + "1") as TextBox)?.Text; //结束日期为空则不设上限
-                                    wheress.AppendFormat(" {0} between {1} and {2} and", pname, AddParam(wv), AddParam((string.IsNullOrEmpty(end) ? "9999-12-31" : end) + " 23:59:59"));
+                                    string end = (this.tagPage.FindControl(fieldname + "1") as TextBox)?.Text; //结束日期为空则不设上限
+                                    sb.AppendFormat(" {0} between {1} and {2} and", fieldname, AddParam(value), AddParam((string.IsNullOrEmpty(end) ? "9999-12-31" : end) + " 23:59:59"));
                                     break;
                                 default:
-                                    wheress.AppendFormat(" [{0}] like {1} and", pname, AddParam("%" + wv + "%"));
+                                    sb.AppendFormat(" [{0}] like {1} and", fieldname, AddParam("%" + value + "%"));
                                     break;
                             }
 
                             break;
                         case "RadioButton":
-                            wheress.AppendFormat(" {0}={1} and", pname,(ac as RadioButton).Checked?1:0);
+                            sb.AppendFormat(" {0}={1} and", fieldname,(ctrl as RadioButton).Checked?1:0);
 
                             break;
                         case "CheckBox":
-                            if ((ac as CheckBox).ToolTip == "od")
+                            if ((ctrl as CheckBox).ToolTip == "od")
                             {
                                 continue;
                             }
 
-                            wheress.AppendFormat(" {0}={1} and", pname, (ac as CheckBox).Checked ? 1 : 0);
+                            sb.AppendFormat(" {0}={1} and", fieldname, (ctrl as CheckBox).Checked ? 1 : 0);
 
                             break;
                         case "DropDownList":
-                            if ((ac as DropDownList).SelectedIndex > 0)
+                            if ((ctrl as DropDownList).SelectedIndex > 0)
                             {
-                                wheress.AppendFormat(" {0} like {1} and", pname, AddParam((ac as DropDownList).SelectedValue + "%"));
+                                sb.AppendFormat(" {0} like {1} and", fieldname, AddParam((ctrl as DropDownList).SelectedValue + "%"));
                             }
                             break;
                         default:
@@ -280,12 +280,12 @@ namespace Utility.FrameW
 
             }
 
-            if (wheress.Length > 3)
+            if (sb.Length > 3)
             {
-                wheress.Remove(wheress.Length - 3, 3);
+                sb.Remove(sb.Length - 3, 3);
             }
 
-            return wheress.ToString();
+            return sb.ToString();
         }
 
         string GetOrder()
@@ -299,14 +299,14 @@ namespace Utility.FrameW
 
             StringBuilder orderby = new StringBuilder();
 
-            foreach (Control ctrol in odDiv.Controls)
+            foreach (Control ctrl in odDiv.Controls)
             {
-                switch (ctrol.GetType().Name)
+                switch (ctrl.GetType().Name)
                 {
                     case "CheckBox":
-                        if ((ctrol as CheckBox).Checked)
+                        if ((ctrl as CheckBox).Checked)
                         {
-                            orderby.Append(ctrol.ID + " desc,");
+                            orderby.Append(ctrl.ID + " desc,");
                         }
 
                         break;
