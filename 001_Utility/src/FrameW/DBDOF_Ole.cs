@@ -190,25 +190,25 @@ namespace Utility.FrameW
                                         if (tagForm.FindControl("codetype") != null && (tagForm.FindControl("codetype") as DropDownList).SelectedIndex > 0)
                                         {
                                             sb.AppendFormat("[{0}html]=?,", fieldName);
-                                            parms.Add(new OleDbParameter(fieldName + "html", Convert.ToString(Utility.UBB.Ubb.Decode(
+                                            parms.Add(new OleDbParameter(fieldName + "html", Utility.UBB.Ubb.Decode(
                                                 ctr.GetType().GetProperty("InnerText").GetValue(ctr, null).ToString(), (tagForm.FindControl("codetype") as DropDownList).SelectedValue)
-                                                )));
+                                                ));
                                         }
                                         else
                                         {
                                             sb.AppendFormat("[{0}html]=?,", fieldName);
-                                            parms.Add(new OleDbParameter(fieldName + "html", Convert.ToString(Utility.UBB.Ubb.Decode(
+                                            parms.Add(new OleDbParameter(fieldName + "html", Utility.UBB.Ubb.Decode(
                                                 ctr.GetType().GetProperty("InnerText").GetValue(ctr, null).ToString())
-                                                )));
+                                                ));
                                         }
                                         continue;
                                     case "DropDownList":
                                         sb.AppendFormat("[{0}]=?,", fieldName);
-                                        parms.Add(new OleDbParameter(fieldName, Convert.ToString((ctr as DropDownList).SelectedValue)));
+                                        parms.Add(new OleDbParameter(fieldName, (ctr as DropDownList).SelectedValue));
                                         continue;
                                     case "HiddenField":
                                         sb.AppendFormat("[{0}]=?,", fieldName);
-                                        parms.Add(new OleDbParameter(fieldName, Convert.ToString((ctr as HiddenField).Value)));
+                                        parms.Add(new OleDbParameter(fieldName, (ctr as HiddenField).Value));
                                         continue;
                                     case "HtmlTextArea":
                                         sb.AppendFormat("[{0}]='{1}',", fieldName, HttpContext.Current.Request.Form[fieldName + "editor"].Replace('\'', '`'));
@@ -319,25 +319,25 @@ namespace Utility.FrameW
                                         if (tagForm.FindControl("codetype") != null && (tagForm.FindControl("codetype") as DropDownList).SelectedIndex > 0)
                                         {
                                             sb1.Append("?,");
-                                            parms.Add(new OleDbParameter(fieldName + "html", Convert.ToString(Utility.UBB.Ubb.Decode(ctr.GetType().GetProperty("InnerText").GetValue(ctr, null).ToString(), (tagForm.FindControl("codetype") as DropDownList).SelectedValue)
-                                                )));
+                                            parms.Add(new OleDbParameter(fieldName + "html", Utility.UBB.Ubb.Decode(ctr.GetType().GetProperty("InnerText").GetValue(ctr, null).ToString(), (tagForm.FindControl("codetype") as DropDownList).SelectedValue)
+                                                ));
                                         }
                                         else
                                         {
                                             sb1.Append("?,");
-                                            parms.Add(new OleDbParameter(fieldName + "html", Convert.ToString(Utility.UBB.Ubb.Decode(ctr.GetType().GetProperty("InnerText").GetValue(ctr, null).ToString())
-                                                )));
+                                            parms.Add(new OleDbParameter(fieldName + "html", Utility.UBB.Ubb.Decode(ctr.GetType().GetProperty("InnerText").GetValue(ctr, null).ToString())
+                                                ));
                                         }
                                         continue;
                                     case "DropDownList":
                                         sb.AppendFormat("[{0}],", fieldName);
                                         sb1.Append("?,");
-                                        parms.Add(new OleDbParameter(fieldName, Convert.ToString((ctr as DropDownList).SelectedValue)));
+                                        parms.Add(new OleDbParameter(fieldName, (ctr as DropDownList).SelectedValue));
                                         continue;
                                     case "HiddenField":
                                         sb.AppendFormat("[{0}],", fieldName);
                                         sb1.Append("?,");
-                                        parms.Add(new OleDbParameter(fieldName, Convert.ToString((ctr as HiddenField).Value)));
+                                        parms.Add(new OleDbParameter(fieldName, (ctr as HiddenField).Value));
                                         continue;
                                     case "HtmlTextArea":
                                         sb.AppendFormat("[{0}],", fieldName);
