@@ -179,10 +179,10 @@ namespace Utility.FrameW
                                             continue;
                                         }
                                     case "RadioButton":
-                                        sb.AppendFormat("[{0}]={1},", fieldName, ((ctr as RadioButton).Checked) ? 1 : 0);
+                                        sb.AppendFormat("[{0}]={1},", fieldName, (ctr as RadioButton).Checked ? 1 : 0);
                                         continue;
                                     case "CheckBox":
-                                        sb.AppendFormat("[{0}]={1},", fieldName, ((ctr as CheckBox).Checked) ? 1 : 0);
+                                        sb.AppendFormat("[{0}]={1},", fieldName, (ctr as CheckBox).Checked ? 1 : 0);
                                         continue;
                                     case "controls_editor_ascx":
                                         sb.AppendFormat("[{0}]=?,", fieldName);
@@ -305,11 +305,11 @@ namespace Utility.FrameW
                                         }
                                     case "RadioButton":
                                         sb.AppendFormat("{0},", fieldName);
-                                        sb1.AppendFormat("{0},", ((ctr as RadioButton).Checked) ? 1 : 0);
+                                        sb1.AppendFormat("{0},", (ctr as RadioButton).Checked ? 1 : 0);
                                         continue;
                                     case "CheckBox":
                                         sb.AppendFormat("{0},", fieldName);
-                                        sb1.AppendFormat("{0},", ((ctr as CheckBox).Checked) ? 1 : 0);
+                                        sb1.AppendFormat("{0},", (ctr as CheckBox).Checked ? 1 : 0);
                                         continue;
                                     case "controls_editor_ascx":
                                         sb.AppendFormat("[{0}],", fieldName);
