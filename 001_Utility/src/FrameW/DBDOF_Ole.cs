@@ -16,7 +16,7 @@ namespace Utility.FrameW
     {
         public string ConnectionString = OleHelper.ConnectionString;
         StringBuilder sb = new StringBuilder();
-        StringBuilder sb1 = new StringBuilder();
+        StringBuilder sbVal = new StringBuilder();
         Type uType;
         string TableName;
         HtmlForm tagForm;
@@ -79,8 +79,8 @@ namespace Utility.FrameW
                                         ctr.GetType().GetProperty("InnerText").SetValue(ctr, rd[fieldName].ToString(), null);
                                         continue;
                                     case "DropDownList":
-                                        DropDownList d1 = (ctr as DropDownList);
-                                        d1.SelectedIndex = d1.Items.IndexOf(d1.Items.FindByValue(rd[fieldName].ToString()));
+                                        DropDownList ddl = (ctr as DropDownList);
+                                        ddl.SelectedIndex = ddl.Items.IndexOf(ddl.Items.FindByValue(rd[fieldName].ToString()));
                                         continue;
                                     case "HtmlTextArea":
                                         HtmlTextArea htr = (ctr as HtmlTextArea);
@@ -250,7 +250,7 @@ namespace Utility.FrameW
                         LoadTblCol(conn);
                     }
                     sb.Length = 0;
-                    sb1.Length = 0;
+                    sbVal.Length = 0;
                     List<OleDbParameter> parms = new List<OleDbParameter>();
                     string fieldName;
                     Control ctr;
@@ -278,12 +278,12 @@ namespace Utility.FrameW
                                                 if (TblCol.Rows[i]["fieldType"].Equals("datetime"))
                                                 {
                                                     sb.AppendFormat("[{0}],", fieldName);
-                                                    sb1.AppendFormat("{0},", TblCol.Rows[i]["DefValue"]);
+                                                    sbVal.AppendFormat("{0},", TblCol.Rows[i]["DefValue"]);
                                                 }
                                                 else
                                                 {
                                                     sb.AppendFormat("[{0}],", fieldName);
-                                                    sb1.Append("?,");
+                                                    sbVal.Append("?,");
                                                     parms.Add(new OleDbParameter(fieldName, Convert.ToString(TblCol.Rows[i]["DefValue"])));
                                                 }
                                             }
@@ -294,58 +294,58 @@ namespace Utility.FrameW
                                             if (TblCol.Rows[i]["fieldType"].Equals("datetime"))
                                             {
                                                 sb.AppendFormat("[{0}],", fieldName);
-                                                sb1.AppendFormat("#{0}#,", tmp.ToString().Replace('\'', '`').Replace("#", ""));
+                                                sbVal.AppendFormat("#{0}#,", tmp.ToString().Replace('\'', '`').Replace("#", ""));
                                             }
                                             else
                                             {
                                                 sb.AppendFormat("[{0}],", fieldName);
-                                                sb1.AppendFormat("'{0}',", tmp.ToString().Replace('\'', '`'));
+                                                sbVal.AppendFormat("'{0}',", tmp.ToString().Replace('\'', '`'));
                                             }
                                             continue;
                                         }
                                     case "RadioButton":
                                         sb.AppendFormat("{0},", fieldName);
-                                        sb1.AppendFormat("{0},", (ctr as RadioButton).Checked ? 1 : 0);
+                                        sbVal.AppendFormat("{0},", (ctr as RadioButton).Checked ? 1 : 0);
                                         continue;
                                     case "CheckBox":
                                         sb.AppendFormat("{0},", fieldName);
-                                        sb1.AppendFormat("{0},", (ctr as CheckBox).Checked ? 1 : 0);
+                                        sbVal.AppendFormat("{0},", (ctr as CheckBox).Checked ? 1 : 0);
                                         continue;
                                     case "controls_editor_ascx":
                                         sb.AppendFormat("[{0}],", fieldName);
-                                        sb1.Append("?,");
+                                        sbVal.Append("?,");
                                         parms.Add(new OleDbParameter(fieldName, Convert.ToString(ctr.GetType().GetProperty("InnerText").GetValue(ctr, null))));
                                         sb.AppendFormat("[{0}html],", fieldName);
                                         if (tagForm.FindControl("codetype") != null && (tagForm.FindControl("codetype") as DropDownList).SelectedIndex > 0)
                                         {
-                                            sb1.Append("?,");
+                                            sbVal.Append("?,");
                                             parms.Add(new OleDbParameter(fieldName + "html", Utility.UBB.Ubb.Decode(ctr.GetType().GetProperty("InnerText").GetValue(ctr, null).ToString(), (tagForm.FindControl("codetype") as DropDownList).SelectedValue)
                                                 ));
                                         }
                                         else
                                         {
-                                            sb1.Append("?,");
+                                            sbVal.Append("?,");
                                             parms.Add(new OleDbParameter(fieldName + "html", Utility.UBB.Ubb.Decode(ctr.GetType().GetProperty("InnerText").GetValue(ctr, null).ToString())
                                                 ));
                                         }
                                         continue;
                                     case "DropDownList":
                                         sb.AppendFormat("[{0}],", fieldName);
-                                        sb1.Append("?,");
+                                        sbVal.Append("?,");
                                         parms.Add(new OleDbParameter(fieldName, (ctr as DropDownList).SelectedValue));
                                         continue;
                                     case "HiddenField":
                                         sb.AppendFormat("[{0}],", fieldName);
-                                        sb1.Append("?,");
+                                        sbVal.Append("?,");
                                         parms.Add(new OleDbParameter(fieldName, (ctr as HiddenField).Value));
                                         continue;
                                     case "HtmlTextArea":
                                         sb.AppendFormat("[{0}],", fieldName);
-                                        sb1.AppendFormat("'{0}',", HttpContext.Current.Request.Form[fieldName + "editor"].Replace('\'', '`'));
+                                        sbVal.AppendFormat("'{0}',", HttpContext.Current.Request.Form[fieldName + "editor"].Replace('\'', '`'));
                                         continue;
                                     case "HtmlInputHidden":
                                         sb.AppendFormat("[{0}],", fieldName);
-                                        sb1.AppendFormat("'{0}',", HttpContext.Current.Request.Form[fieldName + "editor"].Replace('\'', '`'));
+                                        sbVal.AppendFormat("'{0}',", HttpContext.Current.Request.Form[fieldName + "editor"].Replace('\'', '`'));
                                         continue;
                                     default:
                                         continue;
@@ -354,8 +354,8 @@ namespace Utility.FrameW
                         }
                     }
                     sb.Remove(sb.Length - 1, 1);
-                    sb1.Remove(sb1.Length - 1, 1);
-                    string sql = "insert into " + TableName + " ( " + sb.ToString() + ") values(" + sb1.ToString() + ")";
+                    sbVal.Remove(sbVal.Length - 1, 1);
+                    string sql = "insert into " + TableName + " ( " + sb.ToString() + ") values(" + sbVal.ToString() + ")";
                     OleHelper.ExecuteNonQuery(conn, CommandType.Text, sql, parms.ToArray());
                 }
                 return true;
