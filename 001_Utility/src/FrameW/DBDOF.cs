@@ -334,15 +334,13 @@ namespace Utility.FrameW
         //删除数据
         public bool Delete(String where)
         {
-            System.Text.StringBuilder Sql = new System.Text.StringBuilder();
             try
             {
                 if (String.IsNullOrEmpty(TableName)) throw new Exception("TableName Is Null");
                 using (SqlConnection conn = new SqlConnection(ConnectionString))
                 {
 
-                    Sql.Append("delete  from " + TableName + "  where " + where);
-                    SqlHelper.ExecuteNonQuery(conn, CommandType.Text, Sql.ToString());
+                    SqlHelper.ExecuteNonQuery(conn, CommandType.Text, "delete  from " + TableName + "  where " + where);
 
                 }
                 return true;
