@@ -230,7 +230,7 @@ namespace Utility.FrameW
             String field;//当前字段名称
             Control control;
             Object sValue=null;
-            String Sql1;//执行sql语句
+            String Sql;//执行sql语句
             try
             {
                 if (String.IsNullOrEmpty(TableName)) throw new Exception("TableName Is Null");
@@ -319,8 +319,8 @@ namespace Utility.FrameW
                     }
                     ColList.Remove(ColList.Length - 1, 1);
                     ValueList.Remove(ValueList.Length - 1, 1);
-                    Sql1 = "insert into " + TableName + " ( " + ColList.ToString() + ") values(" + ValueList.ToString() + ")";
-                    SqlHelper.ExecuteNonQuery(conn, CommandType.Text, Sql1, SqlParams.ToArray());
+                    Sql = "insert into " + TableName + " ( " + ColList.ToString() + ") values(" + ValueList.ToString() + ")";
+                    SqlHelper.ExecuteNonQuery(conn, CommandType.Text, Sql, SqlParams.ToArray());
                 }
                 return true;
             }
