@@ -112,7 +112,7 @@ namespace Utility.FrameW
                                         break;
                                     case "RadioButton":
                                         (oControls as RadioButton).Checked = dr[fieldName].Equals(true);
-                                        (tagForm.FindControl(fieldName + "1") as RadioButton).Checked = Equals(dr[fieldName], true) ? false : true;
+                                        (tagForm.FindControl(fieldName + "1") as RadioButton).Checked = !Equals(dr[fieldName], true);
                                         break;
                                     case "CheckBox":
                                         (oControls as CheckBox).Checked = (dr[fieldName].ToString()=="1") ;
@@ -198,7 +198,7 @@ namespace Utility.FrameW
                                 switch (oControls.GetType().Name)
                                 {
                                     case "TextBox":
-                                        objTemp = (oControls.GetType().GetProperty("Text").GetValue(oControls, null));
+                                        objTemp = oControls.GetType().GetProperty("Text").GetValue(oControls, null);
                                         if (objTemp == null || objTemp.Equals(""))
                                         {
                                             if (TblCol.Rows[i]["DefValue"] == DBNull.Value)
