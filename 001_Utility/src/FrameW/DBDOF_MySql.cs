@@ -96,43 +96,43 @@ namespace Utility.FrameW
                     if (dr.Read() == true)
                     {
                         string fieldName;
-                        Control oControls;
+                        Control control;
 
                         for (int i = 0; i < TblCol.Rows.Count; i++)
                         {
                             fieldName = TblCol.Rows[i]["Fieldname"].ToString();
 
-                            if ((oControls = tagForm.FindControl(fieldName)) != null)
+                            if ((control = tagForm.FindControl(fieldName)) != null)
                             {
-                                switch (oControls.GetType().Name)
+                                switch (control.GetType().Name)
                                 {
                                     case "TextBox":
                                     case "Label":
-                                        oControls.GetType().GetProperty("Text").SetValue(oControls, dr[fieldName].ToString(), null);
+                                        control.GetType().GetProperty("Text").SetValue(control, dr[fieldName].ToString(), null);
                                         break;
                                     case "RadioButton":
-                                        (oControls as RadioButton).Checked = dr[fieldName].Equals(true);
+                                        (control as RadioButton).Checked = dr[fieldName].Equals(true);
                                         (tagForm.FindControl(fieldName + "1") as RadioButton).Checked = !Equals(dr[fieldName], true);
                                         break;
                                     case "CheckBox":
-                                        (oControls as CheckBox).Checked = (dr[fieldName].ToString()=="1") ;
+                                        (control as CheckBox).Checked = (dr[fieldName].ToString()=="1") ;
                                         break;
                                     case "controls_editor_ascx":
-                                        oControls.GetType().GetProperty("InnerText").SetValue(oControls, dr[fieldName].ToString(), null);
+                                        control.GetType().GetProperty("InnerText").SetValue(control, dr[fieldName].ToString(), null);
                                         break;
                                     case "CKEditorControl":
-                                        oControls.GetType().GetProperty("Text").SetValue(oControls, dr[fieldName].ToString(), null);
+                                        control.GetType().GetProperty("Text").SetValue(control, dr[fieldName].ToString(), null);
                                         break;
                                     case "DropDownList":
-                                        DropDownList ddl = (oControls as DropDownList);
+                                        DropDownList ddl = (control as DropDownList);
                                         ddl.SelectedIndex = ddl.Items.IndexOf(ddl.Items.FindByValue(dr[fieldName].ToString()));
                                         break;
                                     case "HtmlTextArea":
-                                        HtmlTextArea hta = (oControls as HtmlTextArea);
+                                        HtmlTextArea hta = (control as HtmlTextArea);
                                         hta.Value = dr[fieldName].ToString();
                                         break;
                                     case "HtmlInputHidden":
-                                        HtmlInputHidden hi = (oControls as HtmlInputHidden);
+                                        HtmlInputHidden hi = (control as HtmlInputHidden);
                                         hi.Value = dr[fieldName].ToString();
                                         break;
                                     default:
@@ -174,7 +174,7 @@ namespace Utility.FrameW
                     if (TblCol == null) LoadTblCol(conn);
 
                     string fieldName;
-                    Control oControls;
+                    Control control;
                     StringBuilder updatestr = new StringBuilder();
                     List<MySqlParameter> parms = new List<MySqlParameter>();
                     updatestr.Append("update " + TableName + " set ");
@@ -187,18 +187,18 @@ namespace Utility.FrameW
                         {
                             fieldName = TblCol.Rows[i]["Fieldname"].ToString();
 
-                            if ((oControls = tagForm.FindControl(fieldName)) != null)
+                            if ((control = tagForm.FindControl(fieldName)) != null)
                             {
-                                if (oControls.GetType().GetProperty("Enabled") != null)
+                                if (control.GetType().GetProperty("Enabled") != null)
                                 {
-                                    if (oControls.GetType().GetProperty("Enabled").GetValue(oControls, null).Equals(false)) continue;
+                                    if (control.GetType().GetProperty("Enabled").GetValue(control, null).Equals(false)) continue;
                                 }
-                                if (oControls.GetType().GetProperty("Visible").GetValue(oControls, null).Equals(false)) continue;
+                                if (control.GetType().GetProperty("Visible").GetValue(control, null).Equals(false)) continue;
 
-                                switch (oControls.GetType().Name)
+                                switch (control.GetType().Name)
                                 {
                                     case "TextBox":
-                                        objTemp = oControls.GetType().GetProperty("Text").GetValue(oControls, null);
+                                        objTemp = control.GetType().GetProperty("Text").GetValue(control, null);
                                         if (objTemp == null || objTemp.Equals(""))
                                         {
                                             if (TblCol.Rows[i]["DefValue"] == DBNull.Value)
@@ -218,26 +218,26 @@ namespace Utility.FrameW
                                             continue;
                                         }
                                     case "RadioButton":
-                                        updatestr.AppendFormat("{0}={1},", fieldName, (oControls as RadioButton).Checked ? 1 : 0);
+                                        updatestr.AppendFormat("{0}={1},", fieldName, (control as RadioButton).Checked ? 1 : 0);
                                         break;
                                     case "CheckBox":
-                                        updatestr.AppendFormat("{0}={1},", fieldName, (oControls as CheckBox).Checked ? 1 : 0);
+                                        updatestr.AppendFormat("{0}={1},", fieldName, (control as CheckBox).Checked ? 1 : 0);
                                         break;
                                     case "controls_editor_ascx":
-                                        updatestr.AppendFormat("`{0}`={1},", fieldName, AddParam(parms, oControls.GetType().GetProperty("InnerText").GetValue(oControls, null)));
+                                        updatestr.AppendFormat("`{0}`={1},", fieldName, AddParam(parms, control.GetType().GetProperty("InnerText").GetValue(control, null)));
                                         if(tagForm.FindControl("codetype") != null && (tagForm.FindControl("codetype") as DropDownList).SelectedIndex > 0)
-                                            updatestr.AppendFormat("`{0}html`={1},", fieldName, AddParam(parms, Utility.UBB.Ubb.Decode(oControls.GetType().GetProperty("InnerText").GetValue(oControls, null).ToString(), (tagForm.FindControl("codetype") as DropDownList).SelectedValue)));
+                                            updatestr.AppendFormat("`{0}html`={1},", fieldName, AddParam(parms, Utility.UBB.Ubb.Decode(control.GetType().GetProperty("InnerText").GetValue(control, null).ToString(), (tagForm.FindControl("codetype") as DropDownList).SelectedValue)));
                                         else
-                                            updatestr.AppendFormat("`{0}html`={1},", fieldName, AddParam(parms, Utility.UBB.Ubb.Decode(oControls.GetType().GetProperty("InnerText").GetValue(oControls, null).ToString())));//解析UBB码函数
+                                            updatestr.AppendFormat("`{0}html`={1},", fieldName, AddParam(parms, Utility.UBB.Ubb.Decode(control.GetType().GetProperty("InnerText").GetValue(control, null).ToString())));//解析UBB码函数
                                         break;
                                     case "CKEditorControl":
-                                        updatestr.AppendFormat("`{0}`={1},", fieldName, AddParam(parms, oControls.GetType().GetProperty("Text").GetValue(oControls, null)));
+                                        updatestr.AppendFormat("`{0}`={1},", fieldName, AddParam(parms, control.GetType().GetProperty("Text").GetValue(control, null)));
                                         break;
                                     case "DropDownList":
-                                        updatestr.AppendFormat("`{0}`={1},", fieldName, AddParam(parms, (oControls as DropDownList).SelectedValue));
+                                        updatestr.AppendFormat("`{0}`={1},", fieldName, AddParam(parms, (control as DropDownList).SelectedValue));
                                         break;
                                     case "HiddenField":
-                                        updatestr.AppendFormat("`{0}`={1},", fieldName, AddParam(parms, (oControls as HiddenField).Value));
+                                        updatestr.AppendFormat("`{0}`={1},", fieldName, AddParam(parms, (control as HiddenField).Value));
                                         break;
                                     case "HtmlTextArea":
                                         updatestr.AppendFormat("`{0}`={1},", fieldName, AddParam(parms, HttpContext.Current.Request.Form[fieldName + "editor"].Replace('\'', '`')));
@@ -273,7 +273,7 @@ namespace Utility.FrameW
         public bool Insert()
         {
             string fieldName;
-            Control oControls;
+            Control control;
             StringBuilder insertfield, fieldvalue;
             object objTemp = null;
 
@@ -298,14 +298,14 @@ namespace Utility.FrameW
                         {
                             fieldName = TblCol.Rows[i]["Fieldname"].ToString();
 
-                            if ((oControls = tagForm.FindControl(fieldName)) != null)
+                            if ((control = tagForm.FindControl(fieldName)) != null)
                             {
-                                if (oControls.GetType().GetProperty("Visible").GetValue(oControls, null).Equals(false)) continue;
+                                if (control.GetType().GetProperty("Visible").GetValue(control, null).Equals(false)) continue;
 
-                                switch (oControls.GetType().Name)
+                                switch (control.GetType().Name)
                                 {
                                     case "TextBox"://文本框
-                                        objTemp = (oControls as TextBox).Text;
+                                        objTemp = (control as TextBox).Text;
                                         if (objTemp == null || objTemp.Equals(""))
                                         {
                                             if (TblCol.Rows[i]["DefValue"] == DBNull.Value)
@@ -332,32 +332,32 @@ namespace Utility.FrameW
                                         }
                                     case "RadioButton"://单选按钮
                                         insertfield.AppendFormat("{0},", fieldName);
-                                        fieldvalue.AppendFormat("{0},", (oControls as RadioButton).Checked ? 1 : 0);
+                                        fieldvalue.AppendFormat("{0},", (control as RadioButton).Checked ? 1 : 0);
                                         break;
                                     case "CheckBox"://复选按钮
                                         insertfield.AppendFormat("{0},", fieldName);
-                                        fieldvalue.AppendFormat("{0},", (oControls as CheckBox).Checked ? 1 : 0);
+                                        fieldvalue.AppendFormat("{0},", (control as CheckBox).Checked ? 1 : 0);
                                         break;
                                     case "controls_editor_ascx"://框架中的编辑器
                                         insertfield.AppendFormat("`{0}`,", fieldName);
-                                        fieldvalue.AppendFormat("{0},", AddParam(parms, oControls.GetType().GetProperty("InnerText").GetValue(oControls, null)));
+                                        fieldvalue.AppendFormat("{0},", AddParam(parms, control.GetType().GetProperty("InnerText").GetValue(control, null)));
                                         insertfield.AppendFormat("`{0}html`,", fieldName);
                                         if(tagForm.FindControl("codetype") != null && (tagForm.FindControl("codetype") as DropDownList).SelectedIndex > 0)
-                                            fieldvalue.AppendFormat("{0},", AddParam(parms, Utility.UBB.Ubb.Decode(oControls.GetType().GetProperty("InnerText").GetValue(oControls, null).ToString(), (tagForm.FindControl("codetype") as DropDownList).SelectedValue)));
+                                            fieldvalue.AppendFormat("{0},", AddParam(parms, Utility.UBB.Ubb.Decode(control.GetType().GetProperty("InnerText").GetValue(control, null).ToString(), (tagForm.FindControl("codetype") as DropDownList).SelectedValue)));
                                         else
-                                            fieldvalue.AppendFormat("{0},", AddParam(parms, Utility.UBB.Ubb.Decode(oControls.GetType().GetProperty("InnerText").GetValue(oControls, null).ToString())));//解析UBB码函数
+                                            fieldvalue.AppendFormat("{0},", AddParam(parms, Utility.UBB.Ubb.Decode(control.GetType().GetProperty("InnerText").GetValue(control, null).ToString())));//解析UBB码函数
                                         break;
                                     case "CKEditorControl":
                                         insertfield.AppendFormat("`{0}`,", fieldName);
-                                        fieldvalue.AppendFormat("{0},", AddParam(parms, oControls.GetType().GetProperty("Text").GetValue(oControls, null)));
+                                        fieldvalue.AppendFormat("{0},", AddParam(parms, control.GetType().GetProperty("Text").GetValue(control, null)));
                                         break;
                                     case "DropDownList"://列表框
                                         insertfield.AppendFormat("`{0}`,", fieldName);
-                                        fieldvalue.AppendFormat("{0},", AddParam(parms, (oControls as DropDownList).SelectedValue));
+                                        fieldvalue.AppendFormat("{0},", AddParam(parms, (control as DropDownList).SelectedValue));
                                         break;
                                     case "HiddenField":
                                         insertfield.AppendFormat("`{0}`,", fieldName);
-                                        fieldvalue.AppendFormat("{0},", AddParam(parms, (oControls as HiddenField).Value));
+                                        fieldvalue.AppendFormat("{0},", AddParam(parms, (control as HiddenField).Value));
                                         break;
                                     case "HtmlTextArea"://文本域
                                         insertfield.AppendFormat("`{0}`,", fieldName);
@@ -448,10 +448,10 @@ namespace Utility.FrameW
             {
                 using (MySqlConnection conn = new MySqlConnection(ConnectionString))
                 {
-                    object intTemp = MyHelper.ExecuteScalar(conn, CommandType.Text, "select max(" + pkey + ")+1 from " + tblname);
+                    object result = MyHelper.ExecuteScalar(conn, CommandType.Text, "select max(" + pkey + ")+1 from " + tblname);
 
-                    if (intTemp == null || intTemp == DBNull.Value) return 1;
-                    else return Convert.ToInt32(intTemp);
+                    if (result == null || result == DBNull.Value) return 1;
+                    else return Convert.ToInt32(result);
                 }
             }
             catch (Exception e)
