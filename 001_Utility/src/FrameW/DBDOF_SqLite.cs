@@ -88,25 +88,25 @@ namespace Utility.FrameW
                                     ctltmp.GetType().GetProperty("Text").SetValue(ctltmp, reader[colname].ToString(), null);
                                     break;
                                 case "RadioButton":
-                                    ((RadioButton)ctltmp).Checked = (reader[colname].Equals(true));
-                                    ((RadioButton)tagForm.FindControl(colname + "1")).Checked = (!reader[colname].Equals(true));
+                                    ((RadioButton)ctltmp).Checked = reader[colname].Equals(true);
+                                    ((RadioButton)tagForm.FindControl(colname + "1")).Checked = !reader[colname].Equals(true);
                                     break;
                                 case "CheckBox":
-                                    ((CheckBox)ctltmp).Checked = (reader[colname].Equals(true));
+                                    ((CheckBox)ctltmp).Checked = reader[colname].Equals(true);
                                     break;
                                 case "controls_editor_ascx":
                                     ctltmp.GetType().GetProperty("InnerText").SetValue(ctltmp, reader[colname].ToString(), null);
                                     break;
                                 case "DropDownList":
-                                    DropDownList ddl = ((DropDownList)ctltmp);
+                                    DropDownList ddl = (DropDownList)ctltmp;
                                     ddl.SelectedIndex = ddl.Items.IndexOf(ddl.Items.FindByValue(reader[colname].ToString()));
                                     break;
                                 case "HtmlTextArea":
-                                    HtmlTextArea txta = ((HtmlTextArea)ctltmp);
+                                    HtmlTextArea txta = (HtmlTextArea)ctltmp;
                                     txta.Value = reader[colname].ToString();
                                     break;
                                 case "HtmlInputHidden":
-                                    HtmlInputHidden inputH = ((HtmlInputHidden)ctltmp);
+                                    HtmlInputHidden inputH = (HtmlInputHidden)ctltmp;
                                     inputH.Value = reader[colname].ToString();
                                     break;
                                 default:
@@ -166,10 +166,10 @@ namespace Utility.FrameW
                                         val = ctltmp.GetType().GetProperty("Text").GetValue(ctltmp, null);
                                         break;
                                     case "RadioButton":
-                                        sb.AppendFormat("{0}={1},", colname, (((RadioButton)ctltmp).Checked ? 1 : 0));
+                                        sb.AppendFormat("{0}={1},", colname, ((RadioButton)ctltmp).Checked ? 1 : 0);
                                         continue;
                                     case "CheckBox":
-                                        sb.AppendFormat("{0}={1},", colname, (((CheckBox)ctltmp).Checked ? 1 : 0));
+                                        sb.AppendFormat("{0}={1},", colname, ((CheckBox)ctltmp).Checked ? 1 : 0);
                                         continue;
                                     case "controls_editor_ascx":
                                         sb.AppendFormat("[{0}]={1},", colname, AddParam(parms, ctltmp.GetType().GetProperty("InnerText").GetValue(ctltmp, null)));
@@ -207,7 +207,7 @@ namespace Utility.FrameW
                                 {
                                     if (TblCol.Rows[i]["DefValue"] != DBNull.Value)
                                     {
-                                        if ((TblCol.Rows[i]["fieldType"].Equals("datetime")))
+                                        if (TblCol.Rows[i]["fieldType"].Equals("datetime"))
                                         {
                                             sb.AppendFormat("[{0}]={1},", colname, TblCol.Rows[i]["DefValue"]);
                                             continue;
@@ -272,7 +272,7 @@ namespace Utility.FrameW
                                     {
                                         if (TblCol.Rows[i]["DefValue"] != DBNull.Value)
                                         {
-                                            if ((TblCol.Rows[i]["fieldType"].Equals("datetime")))
+                                            if (TblCol.Rows[i]["fieldType"].Equals("datetime"))
                                             {
                                                 sbCol.AppendFormat("[{0}],", colname);
                                                 sbVal.AppendFormat("{0},", TblCol.Rows[i]["DefValue"]);
@@ -287,11 +287,11 @@ namespace Utility.FrameW
                                     break;
                                 case "RadioButton":
                                     sbCol.AppendFormat("{0},", colname);
-                                    sbVal.AppendFormat("{0},", (((RadioButton)ctltmp).Checked ? 1 : 0));
+                                    sbVal.AppendFormat("{0},", ((RadioButton)ctltmp).Checked ? 1 : 0);
                                     break;
                                 case "CheckBox":
                                     sbCol.AppendFormat("{0},", colname);
-                                    sbVal.AppendFormat("{0},", (((CheckBox)ctltmp).Checked ? 1 : 0));
+                                    sbVal.AppendFormat("{0},", ((CheckBox)ctltmp).Checked ? 1 : 0);
                                     break;
                                 case "controls_editor_ascx":
                                     sbCol.AppendFormat("[{0}],", colname);
