@@ -25,10 +25,10 @@ namespace Utility.FrameW
             this.tagForm = page;
             this.uType = pageType;
 
-            TableAttribute hostTag = (TableAttribute)Attribute.GetCustomAttribute(uType, typeof(TableAttribute));
-            if (hostTag != null)
+            TableAttribute attr = (TableAttribute)Attribute.GetCustomAttribute(uType, typeof(TableAttribute));
+            if (attr != null)
             {
-                TableName = hostTag.TableName;
+                TableName = attr.TableName;
             }
         }
         public DBDOF_SqLite(System.Web.UI.HtmlControls.HtmlForm page, Type pageType, string dbConnStr)
@@ -378,11 +378,11 @@ namespace Utility.FrameW
                 {
                     conn.SetPassword(SQLiteHelper.dbpwd);
                 }
-                Object ob = SQLiteHelper.ExecuteScalar(conn, CommandType.Text, "select max(" + pkey + ")+1 from " + tblname);
-                if (ob == null || ob == DBNull.Value) return 1;
+                Object result = SQLiteHelper.ExecuteScalar(conn, CommandType.Text, "select max(" + pkey + ")+1 from " + tblname);
+                if (result == null || result == DBNull.Value) return 1;
                 else
                 {
-                    return Convert.ToInt32(ob);
+                    return Convert.ToInt32(result);
                 }
             }
         }
