@@ -250,10 +250,10 @@ namespace Utility.FrameA
                     }
                     ColFieldSql.Remove(ColFieldSql.Length - 1, 1);
                     ValFieldSql.Remove(ValFieldSql.Length - 1, 1);
-                    string updatesql = "insert into " + TableName + " ( " + ColFieldSql +
+                    string insertsql = "insert into " + TableName + " ( " + ColFieldSql +
                         ") values(" + ValFieldSql + ")";
                     SqlHelper.ExecuteNonQuery(conn,
-                        CommandType.Text, updatesql, parms.ToArray());
+                        CommandType.Text, insertsql, parms.ToArray());
                     return true;
                 }
             }
