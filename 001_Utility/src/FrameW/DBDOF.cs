@@ -88,7 +88,7 @@ namespace Utility.FrameW
                                 case "CheckBox":
                                     (control as CheckBox).Checked = dr[field].Equals(true);
                                     break;
-                                case ("controls_editor_ascx"):
+                                case "controls_editor_ascx":
                                     control.GetType().GetProperty("InnerText").SetValue(control, dr[field].ToString(), null);
                                     break;
                                 case "DropDownList":
@@ -180,7 +180,7 @@ namespace Utility.FrameW
                             case "CheckBox":
                                 Sql.AppendFormat("{0}={1},", field, (control as CheckBox).Checked ? 1 : 0);
                                 break;
-                            case ("controls_editor_ascx"):
+                            case "controls_editor_ascx":
                                 Sql.AppendFormat("[{0}]={1},",field, AddParam(SqlParams, control.GetType().GetProperty("InnerText").GetValue(control, null)));
                                 //判断HTML标记已经关闭
                                 if (tagForm.FindControl("codetype") != null && (tagForm.FindControl("codetype") as DropDownList).SelectedIndex > 0)
@@ -285,7 +285,7 @@ namespace Utility.FrameW
                                 ColList.AppendFormat("{0},", field);
                                 ValueList.AppendFormat("'{0}',", (control as CheckBox).Checked ? 1 : 0);
                                 break;
-                            case ("controls_editor_ascx"):
+                            case "controls_editor_ascx":
                                 ColList.AppendFormat("[{0}],", field);
                                 ValueList.AppendFormat("{0},", AddParam(SqlParams, control.GetType().GetProperty("InnerText").GetValue(control, null)));
                                 ColList.AppendFormat("[{0}html],", field);
