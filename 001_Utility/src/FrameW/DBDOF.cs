@@ -88,7 +88,7 @@ namespace Utility.FrameW
                                 case "CheckBox":
                                     (control as CheckBox).Checked = dr[field].Equals(true);
                                     break;
-                                case ("controls_editor_ascx"):
+                                case "controls_editor_ascx":
                                     control.GetType().GetProperty("InnerText").SetValue(control, dr[field].ToString(), null);
                                     break;
                                 case "DropDownList":
@@ -180,7 +180,7 @@ namespace Utility.FrameW
                             case "CheckBox":
                                 Sql.AppendFormat("{0}={1},", field, (control as CheckBox).Checked ? 1 : 0);
                                 break;
-                            case ("controls_editor_ascx"):
+                            case "controls_editor_ascx":
                                 Sql.AppendFormat("[{0}]={1},",field, AddParam(SqlParams, control.GetType().GetProperty("InnerText").GetValue(control, null)));
                                 //判断HTML标记已经关闭
                                 if (tagForm.FindControl("codetype") != null && (tagForm.FindControl("codetype") as DropDownList).SelectedIndex > 0)
@@ -230,7 +230,7 @@ namespace Utility.FrameW
             String field;//当前字段名称
             Control control;
             Object sValue=null;
-            String Sql1;//执行sql语句
+            String Sql;//执行sql语句
             try
             {
                 if (String.IsNullOrEmpty(TableName)) throw new Exception("TableName Is Null");
@@ -285,7 +285,7 @@ namespace Utility.FrameW
                                 ColList.AppendFormat("{0},", field);
                                 ValueList.AppendFormat("'{0}',", (control as CheckBox).Checked ? 1 : 0);
                                 break;
-                            case ("controls_editor_ascx"):
+                            case "controls_editor_ascx":
                                 ColList.AppendFormat("[{0}],", field);
                                 ValueList.AppendFormat("{0},", AddParam(SqlParams, control.GetType().GetProperty("InnerText").GetValue(control, null)));
                                 ColList.AppendFormat("[{0}html],", field);
@@ -319,8 +319,8 @@ namespace Utility.FrameW
                     }
                     ColList.Remove(ColList.Length - 1, 1);
                     ValueList.Remove(ValueList.Length - 1, 1);
-                    Sql1 = "insert into " + TableName + " ( " + ColList.ToString() + ") values(" + ValueList.ToString() + ")";
-                    SqlHelper.ExecuteNonQuery(conn, CommandType.Text, Sql1, SqlParams.ToArray());
+                    Sql = "insert into " + TableName + " ( " + ColList.ToString() + ") values(" + ValueList.ToString() + ")";
+                    SqlHelper.ExecuteNonQuery(conn, CommandType.Text, Sql, SqlParams.ToArray());
                 }
                 return true;
             }
@@ -334,15 +334,13 @@ namespace Utility.FrameW
         //删除数据
         public bool Delete(String where)
         {
-            System.Text.StringBuilder Sql = new System.Text.StringBuilder();
             try
             {
                 if (String.IsNullOrEmpty(TableName)) throw new Exception("TableName Is Null");
                 using (SqlConnection conn = new SqlConnection(ConnectionString))
                 {
 
-                    Sql.Append("delete  from " + TableName + "  where " + where);
-                    SqlHelper.ExecuteNonQuery(conn, CommandType.Text, Sql.ToString());
+                    SqlHelper.ExecuteNonQuery(conn, CommandType.Text, "delete  from " + TableName + "  where " + where);
 
                 }
                 return true;
