@@ -9,11 +9,11 @@ namespace Utility
     /// </summary>
     public abstract  class ErrorHandler
     {
-        private static ErrorBase _errTarger;
+        private static ErrorBase _errTarget;
         static ErrorHandler()
         {
             //根据不同类型实例化具体的错误处理对象
-            _errTarger = GetErrorHandler();
+            _errTarget = GetErrorHandler();
         }
 
         /// <summary>
@@ -39,7 +39,7 @@ namespace Utility
         /// </summary>
         public static ErrorBase ErrTarget
         {
-            get { return _errTarger; }
+            get { return _errTarget; }
         }
 
         public static void WebErrShow(string msg)
