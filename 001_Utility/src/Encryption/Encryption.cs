@@ -17,8 +17,8 @@ namespace Utility.Encryption
             try
             {
                 //加密（注意：需要将中文转成英文之后加密）。
-                Byte[] encrypted_byte_array = Encoding.ASCII.GetBytes(instr.Trim());
-                Byte[] encrypted_bytes = dp.Encrypt(encrypted_byte_array, null);
+                Byte[] plain_bytes = Encoding.ASCII.GetBytes(instr.Trim());
+                Byte[] encrypted_bytes = dp.Encrypt(plain_bytes, null);
                 return Convert.ToBase64String(encrypted_bytes);
             }
             finally
@@ -37,9 +37,9 @@ namespace Utility.Encryption
             {
 
                 //解密。
-                Byte[] decrypted_bytes = Convert.FromBase64String(instr.Trim());
-                Byte[] decrypted_byte_array = dp.Decrypt(decrypted_bytes, null);
-                return Encoding.ASCII.GetString(decrypted_byte_array);
+                Byte[] encrypted_bytes = Convert.FromBase64String(instr.Trim());
+                Byte[] decrypted_bytes = dp.Decrypt(encrypted_bytes, null);
+                return Encoding.ASCII.GetString(decrypted_bytes);
             }
             catch
             {
