@@ -102,7 +102,7 @@ namespace Utility.Other
             }
         }
 
-        int temp_i;
+        int thumbnailCount;
         public void CreateThumbnail(int iwidth, int iheight)
         {
             try
@@ -117,7 +117,7 @@ namespace Utility.Other
 
                     using (Image newimg = img.GetThumbnailImage(iwidth, iheight, abort, IntPtr.Zero))
                     {
-                        FullFileName = FilePath + FileName.Replace(".", "_" + (temp_i++) + ".");
+                        FullFileName = FilePath + FileName.Replace(".", "_" + (thumbnailCount++) + ".");
                         newimg.Save(((fc.FolderRoot) + FullFileName).Replace('/', '\\'));
                     }
                 }
