@@ -73,7 +73,7 @@ namespace Utility.Other
         /// <param name="ToFile">存成文件路径</param>
         public void addwaterMark(Stream fle, string ToFile, bool OverWrite)
         {
-            SolidBrush bush = new SolidBrush(this.Color);
+            SolidBrush brush = new SolidBrush(this.Color);
                 
             System.Drawing.Image image = System.Drawing.Image.FromStream(fle);
             image.Save(ToFile + "1", ImageFormat.Jpeg);
@@ -86,10 +86,10 @@ namespace Utility.Other
 
             setPix(image.Width, image.Height);
 
-            g.DrawString(T, Font, bush, iwidth, iheight);
+            g.DrawString(T, Font, brush, iwidth, iheight);
 
             g.Dispose();
-            bush.Dispose();
+            brush.Dispose();
 
             //保存图片
             image.Save(ToFile);
