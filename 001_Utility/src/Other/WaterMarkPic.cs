@@ -33,9 +33,7 @@ namespace Utility.Other
 
         private void setPix(int w1, int h1, int w2, int h2)
         {
-            int i = 0;
-            i = horizontal;
-            switch (i)
+            switch (horizontal)
             {
                 case 1:
                     iwidth = 25;
@@ -47,8 +45,7 @@ namespace Utility.Other
                     iwidth = w1 - w2;
                     break;
             }
-            i = vertical;
-            switch (i)
+            switch (vertical)
             {
                 case 1:
                     iheight = 25;

@@ -106,9 +106,7 @@ namespace Utility.Other
         /// </summary>
         private void setPix(int width, int height)
         {
-            int i = 0;
-            i = horizontal;
-            switch (i)
+            switch (horizontal)
             {
                 case 1:
                     iwidth = 25;
@@ -120,8 +118,7 @@ namespace Utility.Other
                     iwidth = width - (T.Length * 10) - 25;
                     break;
             }
-            i = vertical;
-            switch (i)
+            switch (vertical)
             {
                 case 1:
                     iheight = 25;
