@@ -31,7 +31,7 @@ namespace Utility.Other
         }
 
 
-        private void setPix(int w1, int h1, int w2, int h2)
+        private void setPix(int imageWidth, int imageHeight, int markWidth, int markHeight)
         {
             switch (horizontal)
             {
@@ -39,10 +39,10 @@ namespace Utility.Other
                     iwidth = 25;
                     break;
                 case 2:
-                    iwidth = w1 / 2 - (w2 / 2);
+                    iwidth = imageWidth / 2 - (markWidth / 2);
                     break;
                 case 3:
-                    iwidth = w1 - w2;
+                    iwidth = imageWidth - markWidth;
                     break;
             }
             switch (vertical)
@@ -51,10 +51,10 @@ namespace Utility.Other
                     iheight = 25;
                     break;
                 case 2:
-                    iheight = h1 / 2 - (h2 / 2);
+                    iheight = imageHeight / 2 - (markHeight / 2);
                     break;
                 case 3:
-                    iheight = h1 - h2;
+                    iheight = imageHeight - markHeight;
                     break;
             }
         }
