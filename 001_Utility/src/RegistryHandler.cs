@@ -46,9 +46,9 @@ namespace Utility
             //Open the registry key.
             RegistryKey rk = baseKey;
             //offset from the baseKey.
-            RegistryKey sk1 = rk.OpenSubKey(subKey);
+            RegistryKey sk = rk.OpenSubKey(subKey);
             //if it does not exist, return null.
-            if (sk1 == null)
+            if (sk == null)
             {
                 return null;
             }
@@ -57,7 +57,7 @@ namespace Utility
                 try
                 {
                     //now get the value.
-                    Object value = sk1.GetValue(keyName);
+                    Object value = sk.GetValue(keyName);
                     //if you the value returned null, return null.
                     if (value == null)
                         return null;
@@ -71,7 +71,7 @@ namespace Utility
                 }
                 finally
                 {
-                    sk1.Close();
+                    sk.Close();
                 }
             }
         }
@@ -88,9 +88,9 @@ namespace Utility
             {
                 //Open the registry key.
                 RegistryKey rk = baseKey;
-                RegistryKey sk1 = rk.CreateSubKey(subKey);//Get into the subkey defined above.
+                RegistryKey sk = rk.CreateSubKey(subKey);//Get into the subkey defined above.
                 //Save the value.
-                using (sk1) sk1.SetValue(keyName, value);
+                using (sk) sk.SetValue(keyName, value);
             }
             catch (Exception)
             {
