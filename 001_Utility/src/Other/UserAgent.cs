@@ -76,94 +76,94 @@ namespace Utility.Other
         /// <returns></returns>  
         public static string GetIE(string s)
         {
-            string b = "其它";
+            string browser = "其它";
             // The first match wins. Chrome agents also carry "Safari", and nearly all agents carry
             // "Mozilla", so those two are tested after more specific names. 360SE, Maxthon,
             // TheWorld and similar names are tested before MSIE 7, 8 and 9.0, so they take
             // precedence over the IE version.
             if (s.Contains("MSIE 6"))
             {
-                b = "IE 6";
+                browser = "IE 6";
             }
             else if (s.Contains("360SE"))
             {
-                b = "360SE";
+                browser = "360SE";
             }
             else if (s.Contains("Firefox"))
             {
-                b = "Firefox";
+                browser = "Firefox";
             }
             else if (s.Contains("Chrome"))
             {
-                b = "Google Chrome";
+                browser = "Google Chrome";
             }
             else if (s.Contains("TT"))
             {
                 // This is a plain substring test, so any agent containing "TT" anywhere lands here
                 // unless matched above.
-                b = "TT";
+                browser = "TT";
             }
             else if (s.Contains("Sougou"))
             {
-                b = "Sougou";
+                browser = "Sougou";
             }
             else if (s.Contains("Maxthon"))
             {
-                b = "Maxthon";
+                browser = "Maxthon";
             }
             else if (s.Contains("Safari"))
             {
-                b = "Safari";
+                browser = "Safari";
             }
             else if (s.Contains("TheWorld"))
             {
-                b = "TheWorld";
+                browser = "TheWorld";
             }
             else if (s.Contains("GreenBrowser"))
             {
-                b = "GreenBrowser";
+                browser = "GreenBrowser";
             }
             else if (s.Contains("MyIE2"))
             {
-                b = "MyIE2";
+                browser = "MyIE2";
             }
             else if (s.Contains("UCWEB"))
             {
-                b = "UCWEB";
+                browser = "UCWEB";
             }
             else if (s.Contains("MSIE 7"))
             {
-                b = "IE 7";
+                browser = "IE 7";
             }
             else if (s.Contains("MSIE 8"))
             {
-                b = "IE 8";
+                browser = "IE 8";
             }
             else if (s.Contains("MSIE 9.0"))
             {
-                b = "IE 9.0";
+                browser = "IE 9.0";
             }
             else if (s.Contains("MSIE 5.5"))
             {
-                b = "IE 5.5";
+                browser = "IE 5.5";
             }
             else if (s.Contains("Netscape"))
             {
-                b = "Netscape";
+                browser = "Netscape";
             }
             else if (s.Contains("NetCaptor"))
             {
-                b = "NetCaptor";
+                browser = "NetCaptor";
             }
             else if (s.Contains("Opera"))
             {
-                b = "Opera";
+                browser = "Opera";
             }
             else if (s.Contains("Mozilla"))
             {
-                b = "Mozilla";
+                browser = "Mozilla";
             }
-            return b;
+            return browser;
         }   
     }
 }
