@@ -173,7 +173,7 @@ namespace Utility.DB
         }
         #endregion
 
-        #region[eterParamsCache]
+        #region[ParamsCache]
         public static void CacheParameters(string cacheKey, params SQLiteParameter[] commandParameters)
         {
             SQLiteHelper.parmCache[cacheKey] = commandParameters;
