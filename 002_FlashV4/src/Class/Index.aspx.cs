@@ -53,19 +53,19 @@ namespace FlashV4.Class
         /// </summary>
         private void GetParams()
         {
-            string[] rp = ids.Split('_');
-            if (rp.Length > 0)
+            string[] parts = ids.Split('_');
+            if (parts.Length > 0)
             {
-                cid = rp[0];
+                cid = parts[0];
             }
-            if (rp.Length == 2)
+            if (parts.Length == 2)
             {
-                if (!int.TryParse(rp[1], out Pindex)) Pindex = 1;
+                if (!int.TryParse(parts[1], out Pindex)) Pindex = 1;
             }
-            if (rp.Length == 3)
+            if (parts.Length == 3)
             {
-                od = rp[1];
-                if (!int.TryParse(rp[2], out Pindex)) Pindex = 1;
+                od = parts[1];
+                if (!int.TryParse(parts[2], out Pindex)) Pindex = 1;
             }
             if (string.IsNullOrEmpty(od))
             {
@@ -169,8 +169,7 @@ namespace FlashV4.Class
         #endregion
         private string getWhere()
         {
-            string wsql = "kid=@cid";
-            return wsql;
+            return "kid=@cid";
         }
         /// <summary>
         /// 生成页码列表
@@ -183,7 +182,7 @@ namespace FlashV4.Class
         {
             string fpage = string.Empty;
             string npage = string.Empty;
-            StringBuilder num = new StringBuilder();
+            StringBuilder links = new StringBuilder();
             int sNum = pindex - PGroup;
             if (sNum < 1)
                 sNum = 1;
@@ -202,14 +201,14 @@ namespace FlashV4.Class
             {
                 if (i == pindex)
                 {
-                    num.Append("<strong>" + i.ToString() + "</strong>");
+                    links.Append("<strong>" + i.ToString() + "</strong>");
                 }
                 else
                 {
-                    num.Append(string.Format(" <a href=\"/class?{0}_{1}_{2}.html\" title=\"第{2}页\">{2}</a> ", cid, HttpUtility.HtmlEncode(od), i));
+                    links.Append(string.Format(" <a href=\"/class?{0}_{1}_{2}.html\" title=\"第{2}页\">{2}</a> ", cid, HttpUtility.HtmlEncode(od), i));
                 }
             }
-            return fpage + num.ToString() + npage;
+            return fpage + links.ToString() + npage;
         }
     }
 }
