@@ -61,7 +61,7 @@ namespace FlashV4.Replay
             GetParams();
             if (!IsPostBack)
             {
-                LoadiInit();
+                LoadInit();
                 LoadData();
             } 
         }
@@ -70,15 +70,15 @@ namespace FlashV4.Replay
         /// </summary>
         private void GetParams()
         {
-            string[] str = this.ids.Split('_');
-            if (str.Length > 0)
+            string[] parts = this.ids.Split('_');
+            if (parts.Length > 0)
             {
-                this.id = str[0];
+                this.id = parts[0];
             }
             // A page number is read only when exactly one underscore is present; a non-numeric
             // part leaves page 1.
             int p;
-            if (str.Length == 2 && int.TryParse(str[1], out p))
+            if (parts.Length == 2 && int.TryParse(parts[1], out p))
             {
                 this.Pindex = p;
             }
@@ -86,7 +86,7 @@ namespace FlashV4.Replay
         /// <summary>
         /// 页面打开加载.
         /// </summary>
-        private void LoadiInit()
+        private void LoadInit()
         {
             global.GetMappInfo();
             this.mapp = Session["mapp"].ToString();
@@ -110,7 +110,7 @@ namespace FlashV4.Replay
                 cname = SQLiteHelper.ExecuteScalar(conn, CommandType.Text,"select name from category where id=" + fid).ToString();
                 // cname1 is never assigned here, so "$cname1" is replaced with null; it is done
                 // before "$cname" so that the shorter token does not match inside the longer one.
-                this.Title = Title.Replace("$title", dr["name"].ToString()).Replace("$cname1", cname1).Replace("$cname", this.cname).Replace("$mapp", this.mapp);;
+                this.Title = Title.Replace("$title", dr["name"].ToString()).Replace("$cname1", cname1).Replace("$cname", this.cname).Replace("$mapp", this.mapp);
                 // The related list is 14 random items from the same category.
                 this.rp0.DataSource = SQLiteHelper.ExecuteDataView(conn, CommandType.Text, "select  id,name,url1 from flist where kid=" + cid + " order by random() limit 14");
             }
@@ -131,7 +131,7 @@ namespace FlashV4.Replay
                         conn.SetPassword(SQLiteHelper.dbpwd);
                     }
                     if (Pindex == 1) Pcount = 0; //新开分页数量 获取所有数据量.
-                    // "$page" is replaced after LoadiInit has filled the other title tokens.
+                    // "$page" is replaced after LoadInit has filled the other title tokens.
                     Title = this.Title.Replace("$page", this.Pindex.ToString());
                     string odstr = "order by id"; //0
                     string where = getWhere();
@@ -161,9 +161,7 @@ namespace FlashV4.Replay
         /// <returns></returns>
         private string getWhere()
         {
-            string s = "";
-                s = " pid=@pid";
-            return s;
+            return " pid=@pid";
         }
         /// <summary>
         /// 样式连接.
