@@ -49,8 +49,7 @@ namespace FlashV4
                         conn.SetPassword(SQLiteHelper.dbpwd);
 
                     string newid; string sql;
-                    int _id = global.GenID(conn, "replays", "id", 0);
-                    newid = _id.ToString();
+                    newid = global.GenID(conn, "replays", "id", 0).ToString();
                     sql = "insert into replays(id,pid,reid,des,ip,ip1,ie,dtime) values(@id,@pid,@reid,@des,@ip,@ip1,@ie,datetime('now'))";
                     SQLiteHelper.ExecuteNonQuery(conn, CommandType.Text, sql, new SQLiteParameter[]
                         {
