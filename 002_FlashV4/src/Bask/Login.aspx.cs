@@ -32,7 +32,7 @@ namespace FlashV4.Bask
         {
             string u = Utility.Other.STR.ClearHtml(this.uname.Text.Trim());   //文本转化
             string p = Utility.Other.STR.ClearHtml(this.pwd.Text.Trim());
-            string n = Utility.Other.STR.ClearHtml(this.code.Text.Trim()).ToLower();
+            string vcode = Utility.Other.STR.ClearHtml(this.code.Text.Trim()).ToLower();
             if (string.IsNullOrEmpty(u))
             {
                 JsStr = JsShow.GetShow("请输入用户名！");
@@ -44,7 +44,7 @@ namespace FlashV4.Bask
                 return;
             }
 
-            if (Session["code"] == null || n != Session["code"].ToString())
+            if (Session["code"] == null || vcode != Session["code"].ToString())
             {
                 JsStr = JsShow.GetShow("验证码错误！");
                 return;
