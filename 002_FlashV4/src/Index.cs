@@ -83,55 +83,55 @@ namespace FlashV4
                 {
                     if (Utility.DB.SQLiteHelper.usePwd) cn.SetPassword(Utility.DB.SQLiteHelper.dbpwd);
                     //continue set data
-                    int newid = Convert.ToInt32(Utility.DB.SQLiteHelper.ExecuteScalar(cn, System.Data.CommandType.Text, "select count(*)-100  from flist"));
+                    int maxOffset = Convert.ToInt32(Utility.DB.SQLiteHelper.ExecuteScalar(cn, System.Data.CommandType.Text, "select count(*)-100  from flist"));
                     // The upper bound for random offsets is kept at least 100. With 1000 rows it
                     // is 900, so offsets fall in 100..899, and a 45-row page starting at 899 ends
                     // at row 944, still inside the table. Below 200 rows the bound is 100, and
                     // Random.Next(100, 100) always returns 100, so every random panel starts at
                     // the same row.
-                    if (newid < 100) newid = 100;
+                    if (maxOffset < 100) maxOffset = 100;
                     // One generator gives each panel its own offset. The first 100 rows are never
                     // used as a starting point.
-                    Random number = new Random();
+                    Random random = new Random();
                     // Each random panel is a block of consecutive rows from a random offset in
                     // table order, not a random sample. Panels can overlap.
-                    rpl1.DataSource = Utility.DB.SQLiteHelper.ExecuteDataView(cn, System.Data.CommandType.Text, "select id,name,url1  from flist limit " + number.Next(100, newid) + ", 10");
-                    rpl2.DataSource = Utility.DB.SQLiteHelper.ExecuteDataView(cn, System.Data.CommandType.Text, "select id,name,url1  from flist limit " + number.Next(100, newid) + ", 10");
-                    rpl3.DataSource = Utility.DB.SQLiteHelper.ExecuteDataView(cn, System.Data.CommandType.Text, "select id,name,url1  from flist limit " + number.Next(100, newid) + ", 10");
+                    rpl1.DataSource = Utility.DB.SQLiteHelper.ExecuteDataView(cn, System.Data.CommandType.Text, "select id,name,url1  from flist limit " + random.Next(100, maxOffset) + ", 10");
+                    rpl2.DataSource = Utility.DB.SQLiteHelper.ExecuteDataView(cn, System.Data.CommandType.Text, "select id,name,url1  from flist limit " + random.Next(100, maxOffset) + ", 10");
+                    rpl3.DataSource = Utility.DB.SQLiteHelper.ExecuteDataView(cn, System.Data.CommandType.Text, "select id,name,url1  from flist limit " + random.Next(100, maxOffset) + ", 10");
                     // The b, c and d groups each start with the same five newest rows by dtime, so
                     // each group shows identical entries.
                     rpb1.DataSource = Utility.DB.SQLiteHelper.ExecuteDataView(cn, System.Data.CommandType.Text, "select id,name,url1  from flist  order by dtime desc limit 5");
                     // Panels ending in 1 list 45 entries and select no url1 column, so their
                     // templates can only use id and name.
-                    rpb11.DataSource = Utility.DB.SQLiteHelper.ExecuteDataView(cn, System.Data.CommandType.Text, "select id,name from flist  limit " + number.Next(100, newid) + ", 45");
+                    rpb11.DataSource = Utility.DB.SQLiteHelper.ExecuteDataView(cn, System.Data.CommandType.Text, "select id,name from flist  limit " + random.Next(100, maxOffset) + ", 45");
                     rpb2.DataSource = Utility.DB.SQLiteHelper.ExecuteDataView(cn, System.Data.CommandType.Text, "select id,name,url1  from flist  order by dtime desc limit 5");
-                    rpb21.DataSource = Utility.DB.SQLiteHelper.ExecuteDataView(cn, System.Data.CommandType.Text, "select id,name  from flist  limit " + number.Next(100, newid) + ", 45");
+                    rpb21.DataSource = Utility.DB.SQLiteHelper.ExecuteDataView(cn, System.Data.CommandType.Text, "select id,name  from flist  limit " + random.Next(100, maxOffset) + ", 45");
                     rpb3.DataSource = Utility.DB.SQLiteHelper.ExecuteDataView(cn, System.Data.CommandType.Text, "select id,name,url1  from flist  order by dtime desc limit 5");
-                    rpb31.DataSource = Utility.DB.SQLiteHelper.ExecuteDataView(cn, System.Data.CommandType.Text, "select id,name  from flist  limit " + number.Next(100, newid) + ", 45");
+                    rpb31.DataSource = Utility.DB.SQLiteHelper.ExecuteDataView(cn, System.Data.CommandType.Text, "select id,name  from flist  limit " + random.Next(100, maxOffset) + ", 45");
                     rpc1.DataSource = Utility.DB.SQLiteHelper.ExecuteDataView(cn, System.Data.CommandType.Text, "select id,name,url1  from flist  order by dtime desc limit 5");
-                    rpc11.DataSource = Utility.DB.SQLiteHelper.ExecuteDataView(cn, System.Data.CommandType.Text, "select id,name  from flist limit " + number.Next(100, newid) + ", 45");
+                    rpc11.DataSource = Utility.DB.SQLiteHelper.ExecuteDataView(cn, System.Data.CommandType.Text, "select id,name  from flist limit " + random.Next(100, maxOffset) + ", 45");
                     rpc2.DataSource = Utility.DB.SQLiteHelper.ExecuteDataView(cn, System.Data.CommandType.Text, "select id,name,url1  from flist  order by dtime desc limit 5");
-                    rpc21.DataSource = Utility.DB.SQLiteHelper.ExecuteDataView(cn, System.Data.CommandType.Text, "select id,name  from flist limit " + number.Next(100, newid) + ", 45");
+                    rpc21.DataSource = Utility.DB.SQLiteHelper.ExecuteDataView(cn, System.Data.CommandType.Text, "select id,name  from flist limit " + random.Next(100, maxOffset) + ", 45");
                     rpc3.DataSource = Utility.DB.SQLiteHelper.ExecuteDataView(cn, System.Data.CommandType.Text, "select id,name,url1  from flist  order by dtime desc limit 5");
-                    rpc31.DataSource = Utility.DB.SQLiteHelper.ExecuteDataView(cn, System.Data.CommandType.Text, "select id,name  from flist limit " + number.Next(100, newid) + ", 45");
+                    rpc31.DataSource = Utility.DB.SQLiteHelper.ExecuteDataView(cn, System.Data.CommandType.Text, "select id,name  from flist limit " + random.Next(100, maxOffset) + ", 45");
                     rpd1.DataSource = Utility.DB.SQLiteHelper.ExecuteDataView(cn, System.Data.CommandType.Text, "select id,name,url1  from flist  order by dtime desc limit 5");
-                    rpd11.DataSource = Utility.DB.SQLiteHelper.ExecuteDataView(cn, System.Data.CommandType.Text, "select id,name  from flist limit " + number.Next(100, newid) + ", 45");
+                    rpd11.DataSource = Utility.DB.SQLiteHelper.ExecuteDataView(cn, System.Data.CommandType.Text, "select id,name  from flist limit " + random.Next(100, maxOffset) + ", 45");
                     rpd2.DataSource = Utility.DB.SQLiteHelper.ExecuteDataView(cn, System.Data.CommandType.Text, "select id,name,url1  from flist  order by dtime desc limit 5");
-                    rpd21.DataSource = Utility.DB.SQLiteHelper.ExecuteDataView(cn, System.Data.CommandType.Text, "select  id,name  from flist limit " + number.Next(100, newid) + ", 45");
+                    rpd21.DataSource = Utility.DB.SQLiteHelper.ExecuteDataView(cn, System.Data.CommandType.Text, "select  id,name  from flist limit " + random.Next(100, maxOffset) + ", 45");
                     rpd3.DataSource = Utility.DB.SQLiteHelper.ExecuteDataView(cn, System.Data.CommandType.Text, "select  id,name,url1  from flist  order by dtime desc limit 5");
-                    rpd31.DataSource = Utility.DB.SQLiteHelper.ExecuteDataView(cn, System.Data.CommandType.Text, "select  id,name  from flist limit " + number.Next(100, newid) + ", 45");
+                    rpd31.DataSource = Utility.DB.SQLiteHelper.ExecuteDataView(cn, System.Data.CommandType.Text, "select  id,name  from flist limit " + random.Next(100, maxOffset) + ", 45");
                     // Panel sizes (6, 14, 9, 45, 10, 8) match how many items each block of the
                     // page shows.
-                    rphot.DataSource = Utility.DB.SQLiteHelper.ExecuteDataView(cn, System.Data.CommandType.Text, "select id,name  from flist  limit " + number.Next(100, newid) + ", 6");
-                    rphot1.DataSource = Utility.DB.SQLiteHelper.ExecuteDataView(cn, System.Data.CommandType.Text, "select  id,name  from flist limit " + number.Next(100, newid) + ", 14");
-                    rpr1.DataSource = Utility.DB.SQLiteHelper.ExecuteDataView(cn, System.Data.CommandType.Text, "select id,name  from flist limit " + number.Next(100, newid) + ", 9");
-                    rpr2.DataSource = Utility.DB.SQLiteHelper.ExecuteDataView(cn, System.Data.CommandType.Text, "select  id,name  from flist limit " + number.Next(100, newid) + ", 45");
-                    rpr3.DataSource = Utility.DB.SQLiteHelper.ExecuteDataView(cn, System.Data.CommandType.Text, "select id,name  from flist limit " + number.Next(100, newid) + ", 6");
-                    rprn.DataSource = Utility.DB.SQLiteHelper.ExecuteDataView(cn, System.Data.CommandType.Text, "select id,name  from flist limit " + number.Next(100, newid) + ", 10");
-                    rpj1.DataSource = Utility.DB.SQLiteHelper.ExecuteDataView(cn, System.Data.CommandType.Text, "select id,name  from flist limit " + number.Next(100, newid) + ", 8");
-                    rpj2.DataSource = Utility.DB.SQLiteHelper.ExecuteDataView(cn, System.Data.CommandType.Text, "select id,name  from flist limit " + number.Next(100, newid) + ", 6");
+                    rphot.DataSource = Utility.DB.SQLiteHelper.ExecuteDataView(cn, System.Data.CommandType.Text, "select id,name  from flist  limit " + random.Next(100, maxOffset) + ", 6");
+                    rphot1.DataSource = Utility.DB.SQLiteHelper.ExecuteDataView(cn, System.Data.CommandType.Text, "select  id,name  from flist limit " + random.Next(100, maxOffset) + ", 14");
+                    rpr1.DataSource = Utility.DB.SQLiteHelper.ExecuteDataView(cn, System.Data.CommandType.Text, "select id,name  from flist limit " + random.Next(100, maxOffset) + ", 9");
+                    rpr2.DataSource = Utility.DB.SQLiteHelper.ExecuteDataView(cn, System.Data.CommandType.Text, "select  id,name  from flist limit " + random.Next(100, maxOffset) + ", 45");
+                    rpr3.DataSource = Utility.DB.SQLiteHelper.ExecuteDataView(cn, System.Data.CommandType.Text, "select id,name  from flist limit " + random.Next(100, maxOffset) + ", 6");
+                    rprn.DataSource = Utility.DB.SQLiteHelper.ExecuteDataView(cn, System.Data.CommandType.Text, "select id,name  from flist limit " + random.Next(100, maxOffset) + ", 10");
+                    rpj1.DataSource = Utility.DB.SQLiteHelper.ExecuteDataView(cn, System.Data.CommandType.Text, "select id,name  from flist limit " + random.Next(100, maxOffset) + ", 8");
+                    rpj2.DataSource = Utility.DB.SQLiteHelper.ExecuteDataView(cn, System.Data.CommandType.Text, "select id,name  from flist limit " + random.Next(100, maxOffset) + ", 6");
                     // This is the only panel after rpl3 that also selects url1.
-                    rpj3.DataSource = Utility.DB.SQLiteHelper.ExecuteDataView(cn, System.Data.CommandType.Text, "select id,name,url1  from flist limit " + number.Next(100, newid) + ", 6");
+                    rpj3.DataSource = Utility.DB.SQLiteHelper.ExecuteDataView(cn, System.Data.CommandType.Text, "select id,name,url1  from flist limit " + random.Next(100, maxOffset) + ", 6");
                 }
                 //共同数据邦定
                 rpl1.DataBind(); rpl2.DataBind(); rpl3.DataBind();
