@@ -11,11 +11,11 @@ using Utility.DB;
 namespace FlashV4.S
 { 
     /// <summary>
-    /// 淇℃伅鍒楄〃椤甸潰
+    /// 信息列表页面
     /// </summary>
     public partial class Index : System.Web.UI.Page
     {
-        #region 鍙傛暟
+        #region 参数
         private string ids = "";
         protected string s = "";
         protected string cid = "";
