@@ -93,7 +93,6 @@ namespace FlashV4.Flash
 
                     rp_file.DataSource = dt;  
 
-                    int recno = Convert.ToInt32(Session["rowcount"]);
                     rp0.DataSource = SQLiteHelper.ExecuteDataView(conn, CommandType.Text, "select id,name,url1 from flist where kid=" + cid + " order by random() limit 14");  
                 }
                 rp_file.DataBind();
