@@ -46,17 +46,17 @@ namespace FlashV4.Bask
             {
                 // Reader and writer both use Encoding.Default, so the files keep one encoding
                 // across edits.
-                System.IO.StreamReader ss1 = new System.IO.StreamReader(new System.IO.FileStream(Server.MapPath("/adv/idx1.html"), System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.Read), System.Text.Encoding.Default);
-                adv1.Text = ss1.ReadToEnd();
-                ss1.Close();
-                ss1 = new System.IO.StreamReader(new System.IO.FileStream(Server.MapPath("/adv/idx2.html"), System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.Read), System.Text.Encoding.Default);
-                adv2.Text = ss1.ReadToEnd();
-                ss1.Close();
+                System.IO.StreamReader sr = new System.IO.StreamReader(new System.IO.FileStream(Server.MapPath("/adv/idx1.html"), System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.Read), System.Text.Encoding.Default);
+                adv1.Text = sr.ReadToEnd();
+                sr.Close();
+                sr = new System.IO.StreamReader(new System.IO.FileStream(Server.MapPath("/adv/idx2.html"), System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.Read), System.Text.Encoding.Default);
+                adv2.Text = sr.ReadToEnd();
+                sr.Close();
 				// The files are read in order; a missing one is created empty. If one cannot be read,
 				// the textboxes after it stay empty and the message says so.
-				ss1 = new System.IO.StreamReader(new System.IO.FileStream(Server.MapPath("/adv/idx3.html"), System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.Read), System.Text.Encoding.Default);
-                adv3.Text = ss1.ReadToEnd();
-                ss1.Close();
+				sr = new System.IO.StreamReader(new System.IO.FileStream(Server.MapPath("/adv/idx3.html"), System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.Read), System.Text.Encoding.Default);
+                adv3.Text = sr.ReadToEnd();
+                sr.Close();
             }
             catch (Exception ex)
             {
@@ -69,19 +69,19 @@ namespace FlashV4.Bask
             try
             {
                 // false overwrites the file instead of appending.
-                System.IO.StreamWriter ss1 = new System.IO.StreamWriter(Server.MapPath("/adv/idx1.html"), false, System.Text.Encoding.Default);
-                ss1.Write(adv1.Text);
-                ss1.Flush();
-                ss1.Close();
-                ss1 = new System.IO.StreamWriter(Server.MapPath("/adv/idx2.html"), false, System.Text.Encoding.Default);
-                ss1.Write(adv2.Text);
-                ss1.Flush();
-                ss1.Close();
+                System.IO.StreamWriter sw = new System.IO.StreamWriter(Server.MapPath("/adv/idx1.html"), false, System.Text.Encoding.Default);
+                sw.Write(adv1.Text);
+                sw.Flush();
+                sw.Close();
+                sw = new System.IO.StreamWriter(Server.MapPath("/adv/idx2.html"), false, System.Text.Encoding.Default);
+                sw.Write(adv2.Text);
+                sw.Flush();
+                sw.Close();
 				// If a later write throws, the earlier files have already been overwritten.
-				ss1 = new System.IO.StreamWriter(Server.MapPath("/adv/idx3.html"), false, System.Text.Encoding.Default);
-                ss1.Write(adv3.Text);
-                ss1.Flush();
-                ss1.Close();
+				sw = new System.IO.StreamWriter(Server.MapPath("/adv/idx3.html"), false, System.Text.Encoding.Default);
+                sw.Write(adv3.Text);
+                sw.Flush();
+                sw.Close();
                 // The success message is set only after all three files are written.
                 JsStr = JsShow.GetShow("修改完成.");
             }

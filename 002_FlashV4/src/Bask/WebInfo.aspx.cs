@@ -43,13 +43,13 @@ namespace FlashV4.Bask
             try
             {  
                 // Both files use Encoding.Default, matching the writes below.
-                System.IO.StreamReader ss1 = new System.IO.StreamReader(Server.MapPath("/inc/head.html"), System.Text.Encoding.Default);
-                head.Text = ss1.ReadToEnd();
-                 ss1.Close();
+                System.IO.StreamReader sr = new System.IO.StreamReader(Server.MapPath("/inc/head.html"), System.Text.Encoding.Default);
+                head.Text = sr.ReadToEnd();
+                 sr.Close();
                  // If head.html fails to open, top.html is never read and top stays empty.
-                 ss1 = new System.IO.StreamReader(Server.MapPath("/inc/top.html"), System.Text.Encoding.Default);
-                top.Text = ss1.ReadToEnd();
-                ss1.Close();
+                 sr = new System.IO.StreamReader(Server.MapPath("/inc/top.html"), System.Text.Encoding.Default);
+                top.Text = sr.ReadToEnd();
+                sr.Close();
 
             }
             catch (Exception ex)
@@ -70,15 +70,15 @@ namespace FlashV4.Bask
             try
             {
                 // false overwrites the file instead of appending.
-                System.IO.StreamWriter ss1 = new System.IO.StreamWriter(Server.MapPath("/inc/head.html"), false, System.Text.Encoding.Default);
-                ss1.Write(head.Text);
-                ss1.Flush();
-                ss1.Close();
+                System.IO.StreamWriter sw = new System.IO.StreamWriter(Server.MapPath("/inc/head.html"), false, System.Text.Encoding.Default);
+                sw.Write(head.Text);
+                sw.Flush();
+                sw.Close();
                 // If this write throws, head.html has already been overwritten.
-                ss1 = new System.IO.StreamWriter(Server.MapPath("/inc/top.html"), false, System.Text.Encoding.Default);
-                ss1.Write(top.Text);
-                ss1.Flush();
-                ss1.Close();
+                sw = new System.IO.StreamWriter(Server.MapPath("/inc/top.html"), false, System.Text.Encoding.Default);
+                sw.Write(top.Text);
+                sw.Flush();
+                sw.Close();
                 // Shown only after both files are written.
                 JsStr = JsShow.GetShow("修改完成.");
             }

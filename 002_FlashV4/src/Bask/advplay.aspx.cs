@@ -42,9 +42,9 @@ namespace FlashV4.Bask
             try
             {
                 // Same encoding as the writer below, so saved text reads back unchanged.
-                System.IO.StreamReader ss1 = new System.IO.StreamReader(Server.MapPath("/adv/adv_play.html"), System.Text.Encoding.Default);
-                adv1.Text = ss1.ReadToEnd();
-                ss1.Close();
+                System.IO.StreamReader sr = new System.IO.StreamReader(Server.MapPath("/adv/adv_play.html"), System.Text.Encoding.Default);
+                adv1.Text = sr.ReadToEnd();
+                sr.Close();
             }
             catch (Exception ex)
             {
@@ -57,9 +57,9 @@ namespace FlashV4.Bask
             try
             {
                 // false overwrites the whole file.
-                System.IO.StreamWriter ss1 = new System.IO.StreamWriter(Server.MapPath("/adv/adv_play.html"), false, System.Text.Encoding.Default);
-                ss1.Write(adv1.Text);
-                ss1.Flush(); ss1.Close();
+                System.IO.StreamWriter sw = new System.IO.StreamWriter(Server.MapPath("/adv/adv_play.html"), false, System.Text.Encoding.Default);
+                sw.Write(adv1.Text);
+                sw.Flush(); sw.Close();
                // Set only after the write and close succeed.
                JsStr = JsShow.GetShow("修改完成.");
             }
