@@ -54,9 +54,9 @@ namespace FlashV4.Bask {
 
         private void ChgFoont() {
             try {
-                StreamReader str = new StreamReader(Server.MapPath("/inc/foot.inc"), Encoding.Default);
-                string footinc = str.ReadToEnd();
-                str.Close();
+                StreamReader sr = new StreamReader(Server.MapPath("/inc/foot.inc"), Encoding.Default);
+                string footinc = sr.ReadToEnd();
+                sr.Close();
                 footinc = footinc.Replace("$countjs", countjs.Text);
                 StreamWriter sw = new StreamWriter(Server.MapPath("/inc/foot.html"), false, Encoding.Default);
                 sw.Write(footinc);
