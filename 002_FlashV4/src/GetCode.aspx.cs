@@ -33,8 +33,8 @@ namespace FlashV4
             if (!IsPostBack)
             {
                 string len = ConfigurationManager.AppSettings["codeLength"];
-                string[] ss = len.Split(',');
-                string code = GetRand(int.Parse(ss[0]), int.Parse(ss[1]));
+                string[] lengths = len.Split(',');
+                string code = GetRand(int.Parse(lengths[0]), int.Parse(lengths[1]));
                 Session["code"] = code.ToLower();
                 CreateImg(code);
             }
