@@ -46,7 +46,7 @@ namespace Utility
                     //解密
                     switch (ConfigurationManager.AppSettings["Encrypt"])
                     {
-                        //无加密
+                        //Base64加密
                         case "Base64":
                             OleHelper._connStr =Encryption.Encryption.Base64_Decrypt(connection, true);
                             break;

@@ -73,7 +73,7 @@ namespace Utility.Other
             dtTop = OleHelper.ExecuteDataTable(conn, CommandType.Text, psql);
             try
             {
-                string pagetotal = GetSpceialPage(page, startStr, endStr, out string rptoal);
+                string pagetotal = GetSpceialPage(page, startStr, endStr, out string rptotal);
                 foreach (DataRow dr in dtTop.Rows)
                 {
                     MatchCollection dictotal = Regex.Matches(pagetotal, "<asp:Repeater ID=\"(\\w*)\"(.*)>", RegexOptions.IgnoreCase);//匹配所有repeater
@@ -95,7 +95,7 @@ namespace Utility.Other
                     templetotal = Regex.Replace(templetotal, "<asp:HiddenField.*/>", "").Trim();//删除替换值的repeater中特色功能模块生成的收集内容的隐藏标签
                     sb.Append(templetotal);
                 }
-                return page.Replace(rptoal, sb.ToString());//返回结果
+                return page.Replace(rptotal, sb.ToString());//返回结果
             }
             catch (Exception ex)
             {
@@ -122,7 +122,7 @@ namespace Utility.Other
             dtTop = OleHelper.ExecuteDataTable(conn, CommandType.Text, psql);
             try
             {
-                string pagetotal = GetSpceialPage(page, startStr, endStr, out string rptoal);
+                string pagetotal = GetSpceialPage(page, startStr, endStr, out string rptotal);
                 foreach (DataRow dr in dtTop.Rows)
                 {
                     MatchCollection dictotal = Regex.Matches(pagetotal, "<asp:Repeater ID=\"(\\w*)\"(.*)>", RegexOptions.IgnoreCase);//匹配所有repeater
@@ -144,7 +144,7 @@ namespace Utility.Other
                     templetotal = Regex.Replace(templetotal, "<asp:HiddenField.*/>", "").Trim();//删除替换值的repeater中特色功能模块生成的收集内容的隐藏标签
                     sb.Append(templetotal);
                 }
-                return page.Replace(rptoal, sb.ToString());//返回结果
+                return page.Replace(rptotal, sb.ToString());//返回结果
             }
             catch (Exception ex)
             {

@@ -10,7 +10,7 @@ namespace Utility.Other
     /// </summary>
     public class WaterMarkPic
     {
-        protected int horizontal;  //往横垂直方
+        protected int horizontal;  //水平位置
 
         protected int vertical;
         

@@ -11,7 +11,7 @@ namespace Utility.Other
     /// </summary>
     public class WaterMarkTXT
     {
-        protected int horizontal;  //往横垂直方
+        protected int horizontal;  //水平位置
 
         protected int vertical;
 

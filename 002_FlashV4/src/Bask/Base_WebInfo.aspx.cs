@@ -44,7 +44,7 @@ namespace FlashV4.Bask {
                 this.dbd = new DBDOF_SqLite(this.form1, GetType(), @global.DBConnStr);
             try {
                 this.dbd.Save("id=1");
-                ChgFoont();
+                ChgFoot();
                 JsStr = JsShow.GetShow("修改完成.");
             } catch (Exception ex) {
                 ErrTarget.SaveExceptionToLog(ex);
@@ -52,7 +52,7 @@ namespace FlashV4.Bask {
             }
         }
 
-        private void ChgFoont() {
+        private void ChgFoot() {
             try {
                 StreamReader sr = new StreamReader(Server.MapPath("/inc/foot.inc"), Encoding.Default);
                 string footinc = sr.ReadToEnd();
